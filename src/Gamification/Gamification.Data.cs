@@ -93,7 +93,7 @@ namespace LucillesJourney.Gamification
             }
             else if (completed)
             {
-                p.State = p.OptionalRemaining > 0 ? ChapterState.CompletedWithOptional : ChapterState.CompletedClean;
+                p.State = p.OptionalRemaining > 0 ? ChapterState.Completed : ChapterState.FullyExplored;
             }
             else if (p.RequiredDone > 0 || p.OptionalDone > 0 || p.IsCurrent)
             {

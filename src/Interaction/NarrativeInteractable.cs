@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using LucillesJourney.Core;
+using LucillesJourney.Gamification;
 using LucillesJourney.Narrative;
 
 namespace LucillesJourney.Interaction

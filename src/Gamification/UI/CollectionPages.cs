@@ -118,7 +118,7 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.VBox(detailView.gameObject, 12, 0, TextAnchor.UpperLeft, true, false);
 
             var main = UIFactory.Rect(detailView, "Main");
-            UIFactory.Size(main.gameObject, flexibleWidth: 1, flexibleHeight: 1);
+            UIFactory.Size(main.gameObject, flexWidth: 1, flexHeight: 1);
             UIFactory.HBox(main.gameObject, 18, 0, TextAnchor.UpperLeft, false, false);
 
             var artFrame = UIFactory.Panel(main, "ArtFrame", "ui_slot_open", null, false);
@@ -126,7 +126,7 @@ namespace LucillesJourney.Gamification.UI
             detailArt = UIFactory.Icon(artFrame.transform, "Art", null, DetailArtScale);
 
             var text = UIFactory.Rect(main, "Text");
-            UIFactory.Size(text.gameObject, flexibleWidth: 1, flexibleHeight: 1);
+            UIFactory.Size(text.gameObject, flexWidth: 1, flexHeight: 1);
             UIFactory.VBox(text.gameObject, 6, 0, TextAnchor.UpperLeft, true, false);
             detailTitle = UIFactory.Text(text, "Title", "", TextStyle.Heading, PixelTheme.Gold, TextAlignmentOptions.TopLeft);
             detailMeta = UIFactory.Text(text, "Meta", "", TextStyle.Meta, PixelTheme.Sand, TextAlignmentOptions.TopLeft);

@@ -32,15 +32,15 @@ namespace LucillesJourney.Gamification.UI
             // content.
             clamp.Design = new Vector2(1000, 0);
             clamp.ClampHeight = false;
-            UIFactory.VBox(plate.gameObject, 5 * S, 8 * S, childAlignment: TextAnchor.UpperLeft, childForceWidth: true, childForceHeight: false);
+            UIFactory.VBox(plate.gameObject, 5 * S, 8 * S, align: TextAnchor.UpperLeft, expandWidth: true, expandHeight: false);
             UIFactory.FitHeight(plate.gameObject);
 
             title = UIFactory.Text(plate.transform, "Title", "", TextStyle.Heading, PixelTheme.Gold, TextAlignmentOptions.TopLeft);
             message = UIFactory.Text(plate.transform, "Message", "", TextStyle.Body, PixelTheme.Cream, TextAlignmentOptions.TopLeft);
 
             var row = UIFactory.Rect(plate.transform, "Buttons");
-            UIFactory.Size(row.gameObject, preferredHeight: 22 * S);
-            UIFactory.HBox(row.gameObject, 4 * S, childAlignment: TextAnchor.MiddleLeft, childForceWidth: true, childForceHeight: true);
+            UIFactory.Size(row.gameObject, height: 22 * S);
+            UIFactory.HBox(row.gameObject, 4 * S, align: TextAnchor.MiddleLeft, expandWidth: true, expandHeight: true);
             cancel = UIFactory.MakeButton(row, "Cancel", "Cancel", () => Ui.Pop(), ButtonKind.Secondary, null, height: 18 * S);
             confirm = UIFactory.MakeButton(row, "Confirm", "Confirm", () =>
             {

@@ -34,10 +34,10 @@ namespace LucillesJourney.Gamification.UI
         protected override void Build(RectTransform root)
         {
             var frame = BuildFrame(root, "Controls", "icon_help", new Vector2(1500, 900), out _);
-            UIFactory.VBox(frame.gameObject, 3 * S, childAlignment: TextAnchor.UpperLeft, childForceWidth: true, childForceHeight: false);
+            UIFactory.VBox(frame.gameObject, 3 * S, align: TextAnchor.UpperLeft, expandWidth: true, expandHeight: false);
 
             var content = UIFactory.ScrollView(frame, "Scroll", out _);
-            UIFactory.VBox(content.gameObject, 3 * S, 2 * S, childAlignment: TextAnchor.UpperLeft, childForceWidth: true, childForceHeight: false);
+            UIFactory.VBox(content.gameObject, 3 * S, 2 * S, align: TextAnchor.UpperLeft, expandWidth: true, expandHeight: false);
             UIFactory.FitHeight(content.gameObject);
 
             // Copied so that adding AR rows never changes the shared static array.
@@ -54,21 +54,21 @@ namespace LucillesJourney.Gamification.UI
                 var row = UIFactory.Rect(content, "Row");
                 // Each row is at least 36 units tall (12 * S).
                 UIFactory.Size(row.gameObject, minHeight: 12 * S);
-                UIFactory.HBox(row.gameObject, 4 * S, childAlignment: TextAnchor.UpperLeft, childForceWidth: false, childForceHeight: false);
+                UIFactory.HBox(row.gameObject, 4 * S, align: TextAnchor.UpperLeft, expandWidth: false, expandHeight: false);
 
                 var actionText = UIFactory.Text(row, "Action", action, TextStyle.Body, PixelTheme.Gold, TextAlignmentOptions.TopLeft);
                 // The action column prefers 450 and never drops below 180, taking 0.6 of spare
                 // width against 1 for the keys column.
-                UIFactory.Size(actionText.gameObject, preferredWidth: 450, flexibleWidth: 0.6f, minWidth: 180);
+                UIFactory.Size(actionText.gameObject, width: 450, flexWidth: 0.6f, minWidth: 180);
 
                 var keysText = UIFactory.Text(row, "Keys", keys, TextStyle.Body, PixelTheme.Cream, TextAlignmentOptions.TopLeft);
-                UIFactory.Size(keysText.gameObject, preferredWidth: -1, flexibleWidth: 1);
+                UIFactory.Size(keysText.gameObject, width: -1, flexWidth: 1);
             }
 
             UIFactory.Size(UIFactory.Text(content, "Tips",
                     "Walk up to a glowing object to see its prompt, then interact. Optional objects hold memories and keepsakes: they are never required to finish a chapter. The top-left note always shows the one task that moves the story on.",
                     TextStyle.BodySmall, PixelTheme.Sand, TextAlignmentOptions.TopLeft).gameObject,
-                preferredWidth: -1, flexibleWidth: 1);
+                width: -1, flexWidth: 1);
 
             back = UIFactory.MakeButton(frame, "Back", "Back", () => Ui.Back(), ButtonKind.Primary, "icon_arrow_left", 90 * S, 22 * S);
         }

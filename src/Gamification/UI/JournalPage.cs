@@ -28,20 +28,20 @@ namespace LucillesJourney.Gamification.UI
 
         protected override void Build(RectTransform root)
         {
-            UIFactory.HBox(root.gameObject, 18, align: TextAnchor.UpperLeft, childForceW: false, childForceH: true);
+            UIFactory.HBox(root.gameObject, 18, align: TextAnchor.UpperLeft, expandWidth: false, expandHeight: true);
 
             // ---------------------------------------------------------------- entries
             var left = UIFactory.Rect(root, "Left");
-            UIFactory.Size(left.gameObject, 450, stretchW: 1, stretchH: 1, minW: 240);
-            UIFactory.VBox(left.gameObject, 9, align: TextAnchor.UpperLeft, childForceW: true);
+            UIFactory.Size(left.gameObject, 450, flexWidth: 1, flexHeight: 1, minWidth: 240);
+            UIFactory.VBox(left.gameObject, 9, align: TextAnchor.UpperLeft, expandWidth: true);
             list = UIFactory.ScrollView(left, "List", out _);
-            UIFactory.VBox(list.gameObject, 6, pad: 6, align: TextAnchor.UpperLeft, childForceW: true);
+            UIFactory.VBox(list.gameObject, 6, padding: 6, align: TextAnchor.UpperLeft, expandWidth: true);
             UIFactory.FitHeight(list.gameObject);
 
             // ---------------------------------------------------------------- detail
             var right = UIFactory.Rect(root, "Detail");
-            UIFactory.Size(right.gameObject, 450, stretchW: 1, stretchH: 1, minW: 240);
-            UIFactory.VBox(right.gameObject, 9, align: TextAnchor.UpperLeft, childForceW: true);
+            UIFactory.Size(right.gameObject, 450, flexWidth: 1, flexHeight: 1, minWidth: 240);
+            UIFactory.VBox(right.gameObject, 9, align: TextAnchor.UpperLeft, expandWidth: true);
 
             emptyLabel = UIFactory.Text(right, "Empty",
                 "Nothing has been written here yet. Look closely at the objects around Lucille, " +
@@ -49,10 +49,10 @@ namespace LucillesJourney.Gamification.UI
                 TextStyle.Body, PixelTheme.Muted, TextAlignmentOptions.TopLeft);
             detailTitle = UIFactory.Text(right, "Title", "", TextStyle.Heading, PixelTheme.Gold, TextAlignmentOptions.TopLeft);
             detailMeta  = UIFactory.Text(right, "Meta", "", TextStyle.Meta, PixelTheme.Sand, TextAlignmentOptions.TopLeft);
-            detailArt   = UIFactory.Icon(right, "Art", null, size: 4);
+            detailArt   = UIFactory.Icon(right, "Art", null, scale: 4);
 
             var body = UIFactory.ScrollView(right, "BodyScroll", out _);
-            UIFactory.VBox(body.gameObject, 6, align: TextAnchor.UpperLeft, childForceW: true);
+            UIFactory.VBox(body.gameObject, 6, align: TextAnchor.UpperLeft, expandWidth: true);
             UIFactory.FitHeight(body.gameObject);
             detailBody = body;
         }
@@ -78,7 +78,7 @@ namespace LucillesJourney.Gamification.UI
                 any = true;
 
                 var heading = UIFactory.Text(list, "Heading", chapter.Title, TextStyle.Label, PixelTheme.Gold, TextAlignmentOptions.TopLeft);
-                UIFactory.Size(heading.gameObject, stretchW: 1);
+                UIFactory.Size(heading.gameObject, flexWidth: 1);
 
                 // Keys carry a "memory:" or "keepsake:" prefix so a memory and a keepsake sharing
                 // an Id stay distinct entries.
@@ -100,11 +100,11 @@ namespace LucillesJourney.Gamification.UI
 
         private void AddEntry(string key, string title, string icon, System.Action show)
         {
-            var row = UIFactory.MakeCardButton(list, key, show, sound: "ui_slot_open");
-            UIFactory.HBox(row.gameObject, 9, pad: 9, align: TextAnchor.MiddleLeft, childForceW: false, childForceH: true);
-            UIFactory.Icon(row.transform, "Icon", icon, size: 2);
+            var row = UIFactory.MakeCardButton(list, key, show, spriteName: "ui_slot_open");
+            UIFactory.HBox(row.gameObject, 9, padding: 9, align: TextAnchor.MiddleLeft, expandWidth: false, expandHeight: true);
+            UIFactory.Icon(row.transform, "Icon", icon, scale: 2);
             var t = UIFactory.Text(row.transform, "Title", title, TextStyle.BodySmall, PixelTheme.DeepBrown, TextAlignmentOptions.MidlineLeft);
-            UIFactory.Size(t.gameObject, stretchW: 1);
+            UIFactory.Size(t.gameObject, flexWidth: 1);
 
             var note = row.gameObject.AddComponent<SelectNotifier>();
             // Keyboard or gamepad selection shows the same detail as clicking the row.

@@ -57,22 +57,22 @@ namespace LucillesJourney.Gamification.UI
             // Height is left to the ContentSizeFitter that FitHeight adds, so the panel grows with
             // its text.
             clamp.ClampHeight = false;
-            UIFactory.VBox(panel.gameObject, spacing: 9, pad: 18, align: TextAnchor.UpperLeft, childForceW: true);
+            UIFactory.VBox(panel.gameObject, spacing: 9, padding: 18, align: TextAnchor.UpperLeft, expandWidth: true);
             UIFactory.FitHeight(panel.gameObject);
 
             chapterLabel = UIFactory.Text(panel.transform, "Chapter", "", TextStyle.Label, PixelTheme.Gold, TextAlignmentOptions.TopLeft);
 
             // a divider rule under the chapter name
             var rule = UIFactory.Solid(panel.transform, "Divider", PixelTheme.Tan);
-            UIFactory.Size(rule.gameObject, minH: 3);
+            UIFactory.Size(rule.gameObject, minHeight: 3);
 
             var row = UIFactory.Rect(panel.transform, "ObjectiveRow");
-            UIFactory.HBox(row.gameObject, 9, align: TextAnchor.UpperLeft, childForceW: false, childForceH: false);
+            UIFactory.HBox(row.gameObject, 9, align: TextAnchor.UpperLeft, expandWidth: false, expandHeight: false);
 
-            objectiveIcon = UIFactory.Icon(row, "Icon", "icon_objective", size: 3);
+            objectiveIcon = UIFactory.Icon(row, "Icon", "icon_objective", scale: 3);
             var texts = UIFactory.Rect(row, "Texts");
-            UIFactory.VBox(texts.gameObject, spacing: 0, align: TextAnchor.UpperLeft, childForceW: true);
-            UIFactory.Size(texts.gameObject, stretchW: 1);
+            UIFactory.VBox(texts.gameObject, spacing: 0, align: TextAnchor.UpperLeft, expandWidth: true);
+            UIFactory.Size(texts.gameObject, flexWidth: 1);
 
             objectiveLabel = UIFactory.Text(texts, "Objective", "", TextStyle.Body, PixelTheme.Cream, TextAlignmentOptions.TopLeft);
             hintLabel      = UIFactory.Text(texts, "Hint", "", TextStyle.Meta, PixelTheme.Sand, TextAlignmentOptions.TopLeft);
@@ -80,8 +80,8 @@ namespace LucillesJourney.Gamification.UI
             hintRow        = hintLabel.gameObject;
 
             var optRow = UIFactory.Rect(panel.transform, "OptionalRow");
-            UIFactory.HBox(optRow.gameObject, 6, align: TextAnchor.MiddleLeft, childForceW: false, childForceH: false);
-            UIFactory.Icon(optRow, "Icon", "icon_optional", size: 2);
+            UIFactory.HBox(optRow.gameObject, 6, align: TextAnchor.MiddleLeft, expandWidth: false, expandHeight: false);
+            UIFactory.Icon(optRow, "Icon", "icon_optional", scale: 2);
             optionalLabel = UIFactory.Text(optRow, "Optional", "", TextStyle.Meta, PixelTheme.Muted, TextAlignmentOptions.MidlineLeft);
             optionalRow = optRow.gameObject;
         }
@@ -90,7 +90,7 @@ namespace LucillesJourney.Gamification.UI
         {
             var row = UIFactory.Rect(root, "Shortcuts");
             UIFactory.Anchor(row, new Vector2(1, 1), new Vector2(1, 1), new Vector2(-32, -32), new Vector2(0, 60));
-            UIFactory.HBox(row.gameObject, 9, align: TextAnchor.UpperRight, childForceW: false, childForceH: true);
+            UIFactory.HBox(row.gameObject, 9, align: TextAnchor.UpperRight, expandWidth: false, expandHeight: true);
             UIFactory.FitHeight(row.gameObject);
             // FitHeight only fits height, so the row's width is fitted here to the buttons it
             // holds.
@@ -227,22 +227,22 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.Anchor(frame.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, size);
             frame.gameObject.AddComponent<ClampSize>().Design = size;
 
-            UIFactory.VBox(frame.gameObject, spacing: 15, pad: 24, align: TextAnchor.UpperLeft, childForceW: true);
+            UIFactory.VBox(frame.gameObject, spacing: 15, padding: 24, align: TextAnchor.UpperLeft, expandWidth: true);
 
             titleRow = UIFactory.Rect(frame.transform, "TitleRow");
             // Title bar is at least 20 * 3 = 60 units tall.
-            UIFactory.Size(titleRow.gameObject, minH: 20 * 3);
-            UIFactory.HBox(titleRow.gameObject, 12, align: TextAnchor.MiddleLeft, childForceW: false, childForceH: true);
+            UIFactory.Size(titleRow.gameObject, minHeight: 20 * 3);
+            UIFactory.HBox(titleRow.gameObject, 12, align: TextAnchor.MiddleLeft, expandWidth: false, expandHeight: true);
             if (!string.IsNullOrEmpty(iconName))
-                UIFactory.Icon(titleRow, "Icon", iconName, size: 3);
+                UIFactory.Icon(titleRow, "Icon", iconName, scale: 3);
             var t = UIFactory.Text(titleRow, "Title", title, TextStyle.Heading, PixelTheme.Gold, TextAlignmentOptions.MidlineLeft);
-            UIFactory.Size(t.gameObject, stretchW: 1);
+            UIFactory.Size(t.gameObject, flexWidth: 1);
 
             var rule = UIFactory.Solid(frame.transform, "Divider", PixelTheme.Tan);
-            UIFactory.Size(rule.gameObject, minH: 3);
+            UIFactory.Size(rule.gameObject, minHeight: 3);
 
             var body = UIFactory.Rect(frame.transform, "Body");
-            UIFactory.Size(body.gameObject, stretchW: 1, stretchH: 1);
+            UIFactory.Size(body.gameObject, flexWidth: 1, flexHeight: 1);
             return body;
         }
 
@@ -250,7 +250,7 @@ namespace LucillesJourney.Gamification.UI
         {
             var t = UIFactory.Text(parent, "Hint", text, TextStyle.Meta, PixelTheme.Sand, TextAlignmentOptions.MidlineLeft);
             // Hint line is at least 12 * 3 = 36 units tall.
-            UIFactory.Size(t.gameObject, minH: 12 * 3);
+            UIFactory.Size(t.gameObject, minHeight: 12 * 3);
             return t;
         }
     }

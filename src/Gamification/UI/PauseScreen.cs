@@ -24,10 +24,10 @@ namespace LucillesJourney.Gamification.UI
         protected override void Build(RectTransform root)
         {
             var frame = BuildFrame(root, "Paused", "icon_pause", new Vector2(1040, 880), out _);
-            UIFactory.VBox(frame.gameObject, 4 * S, childAlignment: TextAnchor.UpperLeft, childForceWidth: true, childForceHeight: false);
+            UIFactory.VBox(frame.gameObject, 4 * S, align: TextAnchor.UpperLeft, expandWidth: true, expandHeight: false);
 
             chapterLabel = UIFactory.Text(frame, "Chapter", "", TextStyle.Body, PixelTheme.Sand, TextAlignmentOptions.MidlineLeft);
-            UIFactory.Size(chapterLabel.gameObject, preferredHeight: 14 * S);
+            UIFactory.Size(chapterLabel.gameObject, height: 14 * S);
 
             resume = UIFactory.MakeButton(frame, "Resume", "Resume", () => Ui.CloseAll(), ButtonKind.Primary, "icon_play", height: 22 * S);
 
@@ -35,9 +35,9 @@ namespace LucillesJourney.Gamification.UI
             var grid = UIFactory.Rect(frame, "Grid");
             // Cells are 162 x 20 times S (486 x 60) with 12 x 9 spacing, two to a row, so the
             // eight buttons below fill four rows.
-            UIFactory.Grid(grid.gameObject, new Vector2(162, 20) * S, new Vector2(4, 3) * S, 2, flexibleHeight: false);
+            UIFactory.Grid(grid.gameObject, new Vector2(162, 20) * S, new Vector2(4, 3) * S, 2);
             // Four rows of 60 plus three gaps of 9 come to 267, which is 89 * S.
-            UIFactory.Size(grid.gameObject, preferredHeight: 89 * S);
+            UIFactory.Size(grid.gameObject, height: 89 * S);
             UIFactory.MakeButton(grid, "Quests", "Quest Journal", () => Ui.OpenHub(HubTab.Quests), ButtonKind.Secondary, "icon_scroll", height: 18 * S);
             UIFactory.MakeButton(grid, "Memories", "Memory Album", () => Ui.OpenHub(HubTab.Memories), ButtonKind.Secondary, "icon_album", height: 18 * S);
             UIFactory.MakeButton(grid, "Keepsakes", "Keepsakes", () => Ui.OpenHub(HubTab.Keepsakes), ButtonKind.Secondary, "icon_keepsake", height: 18 * S);
@@ -63,8 +63,8 @@ namespace LucillesJourney.Gamification.UI
 
             UIFactory.Spacer(frame);
             var exit = UIFactory.Rect(frame, "Exit");
-            UIFactory.Size(exit.gameObject, preferredHeight: 20 * S);
-            UIFactory.HBox(exit.gameObject, 4 * S, childAlignment: TextAnchor.MiddleLeft, childForceWidth: true, childForceHeight: true);
+            UIFactory.Size(exit.gameObject, height: 20 * S);
+            UIFactory.HBox(exit.gameObject, 4 * S, align: TextAnchor.MiddleLeft, expandWidth: true, expandHeight: true);
             // Both exits go through a confirmation sheet; the GameManager call runs only when it
             // is confirmed.
             UIFactory.MakeButton(exit, "MainMenu", "Main Menu", () =>

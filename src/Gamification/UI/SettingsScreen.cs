@@ -42,10 +42,10 @@ namespace LucillesJourney.Gamification.UI
         protected override void Build(RectTransform root)
         {
             var frame = BuildFrame(root, "Settings", "icon_settings", new Vector2(1100, 900), out _);
-            UIFactory.VBox(frame.gameObject, 4 * S, childAlignment: TextAnchor.UpperLeft, childForceWidth: true, childForceHeight: false);
+            UIFactory.VBox(frame.gameObject, 4 * S, align: TextAnchor.UpperLeft, expandWidth: true, expandHeight: false);
 
             var content = UIFactory.ScrollView(frame, "Scroll", out _);
-            UIFactory.VBox(content.gameObject, 6 * S, 2 * S, childAlignment: TextAnchor.UpperLeft, childForceWidth: true, childForceHeight: false);
+            UIFactory.VBox(content.gameObject, 6 * S, 2 * S, align: TextAnchor.UpperLeft, expandWidth: true, expandHeight: false);
             UIFactory.FitHeight(content.gameObject);
 
             volume = SliderRow(content, "icon_sound", "Master volume", 0f, 1f, v =>
@@ -87,8 +87,8 @@ namespace LucillesJourney.Gamification.UI
             textDrag.Released = CommitTextScale;
 
             var motion = UIFactory.Rect(content, "MotionRow");
-            UIFactory.Size(motion.gameObject, preferredHeight: 20 * S);
-            UIFactory.HBox(motion.gameObject, 4 * S, childAlignment: TextAnchor.MiddleLeft, childForceWidth: false, childForceHeight: true);
+            UIFactory.Size(motion.gameObject, height: 20 * S);
+            UIFactory.HBox(motion.gameObject, 4 * S, align: TextAnchor.MiddleLeft, expandWidth: false, expandHeight: true);
             UIFactory.Icon(motion, "Icon", "icon_motion", S);
             reduced = UIFactory.MakeToggle(motion, "ReducedMotion", "Reduced motion", false, on =>
             {
@@ -99,11 +99,11 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.Size(UIFactory.Text(content, "Note",
                     "Reduced motion replaces sliding, popping and fading with instant changes. Text size scales the whole interface.",
                     TextStyle.Meta, PixelTheme.Sand, TextAlignmentOptions.TopLeft).gameObject,
-                preferredWidth: -1, flexibleWidth: 1);
+                width: -1, flexWidth: 1);
 
             // A small plate with a line of sample text.
             var sample = UIFactory.Panel(content, "Sample", "ui_slot_open", null, false);
-            UIFactory.VBox(sample.gameObject, 0, 5 * S, childAlignment: TextAnchor.MiddleLeft, childForceWidth: true, childForceHeight: false);
+            UIFactory.VBox(sample.gameObject, 0, 5 * S, align: TextAnchor.MiddleLeft, expandWidth: true, expandHeight: false);
             preview = UIFactory.Text(sample.transform, "Preview", "Ordinary things are what a home is made from.", TextStyle.Body, PixelTheme.DeepBrown, TextAlignmentOptions.TopLeft);
 
             back = UIFactory.MakeButton(frame, "Back", "Back", () => Ui.Back(), ButtonKind.Primary, "icon_arrow_left", 90 * S, 22 * S);
@@ -138,17 +138,17 @@ namespace LucillesJourney.Gamification.UI
             // The row name is the label without spaces: "Master volume" becomes "MastervolumeRow".
             var row = UIFactory.Rect(parent, label.Replace(" ", "") + "Row");
             UIFactory.Size(row.gameObject, minHeight: 22 * S);
-            var box = UIFactory.HBox(row.gameObject, 4 * S, childAlignment: TextAnchor.MiddleLeft, childForceWidth: false, childForceHeight: true);
+            var box = UIFactory.HBox(row.gameObject, 4 * S, align: TextAnchor.MiddleLeft, expandWidth: false, expandHeight: true);
             box.padding = new RectOffset(0, 6 * S, 0, 0);
 
             UIFactory.Icon(row, "Icon", icon, S);
             var name = UIFactory.Text(row, "Label", label, TextStyle.Body, PixelTheme.Cream, TextAlignmentOptions.MidlineLeft);
-            UIFactory.Size(name.gameObject, preferredWidth: 390);
+            UIFactory.Size(name.gameObject, width: 390);
 
             // Every slider starts at its minimum until Refresh writes the stored value.
             var slider = UIFactory.MakeSlider(row, "Slider", min, max, min, onChanged);
             valueLabel = UIFactory.Text(row, "Value", "", TextStyle.Body, PixelTheme.Gold, TextAlignmentOptions.MidlineRight);
-            UIFactory.Size(valueLabel.gameObject, preferredWidth: 120);
+            UIFactory.Size(valueLabel.gameObject, width: 120);
             return slider;
         }
 

@@ -63,14 +63,14 @@ namespace LucillesJourney.Gamification.UI
         private void Row(string label, string value, float fill, Color barColor)
         {
             RectTransform row = UIFactory.Rect(host, label);
-            UIFactory.Size(row.gameObject, preferredH: 45f);
+            UIFactory.Size(row.gameObject, height: 45f);
             UIFactory.HBox(row.gameObject, 12f, 0, TextAnchor.MiddleLeft, false, true);
 
             UIFactory.Size(UIFactory.Text(row, "Label", label, TextStyle.Body, PixelTheme.Cream, TextAlignmentOptions.MidlineLeft).gameObject, 330f);
             UIFactory.Size(UIFactory.Text(row, "Value", value, TextStyle.Body, PixelTheme.Gold, TextAlignmentOptions.MidlineLeft).gameObject, 210f);
             if (fill >= 0f)
             {
-                UIFactory.Bar(row, "Bar", barColor, heightDesign: 24f).SetValue(fill, false);
+                UIFactory.Bar(row, "Bar", barColor, height: 24f).SetValue(fill, false);
             }
             else
             {

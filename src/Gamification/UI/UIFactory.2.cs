@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using LucillesJourney.Interaction;
 using LucillesJourney.UI;
-using LucillesJourney.Visual;
 
 namespace LucillesJourney.Gamification.UI
 {

@@ -1,5 +1,4 @@
 using System;
-using Gamification;
 using LucillesJourney.Core;
 using TMPro;
 using UnityEngine;

@@ -10,6 +10,9 @@ namespace LucillesJourney.Gamification.UI
     /// </summary>
     public static class UISound
     {
+        public const string Tab = "ui_tab";
+        public const string Confirm = "ui_confirm";
+
         private static readonly Dictionary<string, AudioClip> Clips = new Dictionary<string, AudioClip>();
         /// <summary>
         /// Names with neither a resource nor a fallback are remembered, so Resources.Load is not
