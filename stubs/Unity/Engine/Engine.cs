@@ -87,6 +87,8 @@ namespace UnityEngine.StandIn
             sceneNames[ActiveSceneHandle] = "";
             sceneNames[DontDestroyScene] = "DontDestroyOnLoad";
             PlayerPrefs.Unload();
+            UnityEngine.InputSystem.InputSystem.Reset();
+            Devices.Reset();
         }
 
         /// <summary>Runs one frame of FrameTime seconds.</summary>

@@ -183,6 +183,8 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
         public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+        /// <summary>A primitive carries a MeshRenderer and a MeshCollider; the stand-in keeps no mesh.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString(), typeof(MeshRenderer), typeof(MeshCollider));
     }
 
     public class Component : Object
