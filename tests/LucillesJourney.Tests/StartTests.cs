@@ -12,6 +12,7 @@ namespace LucillesJourney.Tests
         public void BootShowsTheMenuAndBeginJourneyLoadsChapterOne()
         {
             using var game = new Game();
+            game.Do("wait 2");
             Assert.Contains("[Begin Journey]", game.Screen());
             game.Do("click Begin Journey", "wait 0.5");
             Assert.Equal("Chapter1_OrdinaryLife", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);

@@ -41,9 +41,10 @@ namespace UnityEngine.InputSystem
         internal static void Enqueue(IEnumerable<(InputControl control, float value)> changes) => pending.Add(changes.ToArray());
 
         /// <summary>
-        /// Moves every control on a frame and applies the fed changes in order. A change to a control
-        /// already changed in this commit waits for the next frame, so a press and release fed
-        /// together still give one pressed frame.
+        /// Moves every control on a frame and applies the fed changes in order. A change that would
+        /// press or release a button already changed in this commit waits for the next frame (with
+        /// all after it), so a press and release fed together still give one pressed frame; other
+        /// repeated changes (a stick, a moving finger) just take the latest value.
         /// </summary>
         private static void Commit()
         {
@@ -54,7 +55,8 @@ namespace UnityEngine.InputSystem
             int applied = 0;
             for (; applied < pending.Count; applied++)
             {
-                if (pending[applied].Any(c => changed.Contains(c.control))) break;
+                if (pending[applied].Any(c => changed.Contains(c.control) && c.control is ButtonControl
+                        && (c.value >= ButtonControl.PressPoint) != (c.control.value >= ButtonControl.PressPoint))) break;
                 foreach (var (control, value) in pending[applied])
                 {
                     control.value = value;

@@ -185,7 +185,7 @@ namespace UnityEngine.InputSystem.UI
             bool fire = dir != MoveDirection.None && (dir != lastMove || Time.unscaledTime >= nextMoveTime);
             if (fire) nextMoveTime = Time.unscaledTime + (dir != lastMove ? 0.5f : 0.1f);
             lastMove = dir;
-            if (fire) Move(es, dir, move);
+            if (fire) Move(es, dir);
 
             GameObject selected = es.currentSelectedGameObject;
             bool submit = keyboard.enterKey.wasPressedThisFrame || keyboard.spaceKey.wasPressedThisFrame || (gamepad != null && gamepad.buttonSouth.wasPressedThisFrame);
@@ -203,18 +203,11 @@ namespace UnityEngine.InputSystem.UI
             return move.y > 0 ? MoveDirection.Up : MoveDirection.Down;
         }
 
-        /// <summary>To the selection's move handler; with nothing selected, the first selectable takes the selection.</summary>
-        private static void Move(EventSystem es, MoveDirection dir, Vector2 move)
+        /// <summary>To the selection's move handler (with nothing selected, a move does nothing, as in Unity).</summary>
+        private static void Move(EventSystem es, MoveDirection dir)
         {
             GameObject selected = es.currentSelectedGameObject;
-            if (selected == null || !selected.activeInHierarchy)
-            {
-                foreach (Selectable s in Selectable.InHierarchyOrder())
-                    if (s.IsInteractable() && s.navigation.mode != Navigation.Mode.None) { s.Select(); return; }
-                return;
-            }
-            var data = new AxisEventData(es) { moveVector = move, moveDir = dir };
-            ExecuteEvents.Execute(selected, data, ExecuteEvents.moveHandler);
+            if (selected != null) ExecuteEvents.Execute(selected, new AxisEventData(es) { moveDir = dir }, ExecuteEvents.moveHandler);
         }
     }
 }

@@ -92,7 +92,6 @@ namespace UnityEngine.UI
             int step = eventData.moveDir == MoveDirection.Up || eventData.moveDir == MoveDirection.Left ? -1 : 1;
             int i = order.IndexOf(this) + step;
             if (i < 0 || i >= order.Count) return;
-            eventData.Use();
             order[i].Select();
         }
 
