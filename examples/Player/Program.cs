@@ -78,6 +78,7 @@ namespace LucillesJourney.Player
                     case "touch": InputFeed.Touch(int.Parse(words[1]), Point(words, 2)); Engine.Step(); break;
                     case "lift": InputFeed.Lift(int.Parse(words[1])); Engine.Step(); break;
                     case "wait": Engine.Run(Number(words[1])); break;
+                    case "background": Engine.SendApplicationPause(true); Engine.SendApplicationPause(false); Engine.Step(); break;
                     case "quit": Application.Quit(); break;
                     default: output.WriteLine($"unknown command: {words[0]}"); break;
                 }
@@ -171,12 +172,18 @@ namespace LucillesJourney.Player
             GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
             Selectable current = selected != null && selected.activeInHierarchy ? selected.GetComponent<Selectable>() : null;
             if (current != null) sb.AppendLine($"selected: {Label(current)}");
+            if (Camera.main is { } cam) sb.AppendLine($"camera at ({cam.transform.position.x:0.0}, {cam.transform.position.y:0.0})");
             foreach (Renderer r in UnityEngine.Object.FindObjectsByType<Renderer>(FindObjectsSortMode.None))
             {
                 if (r.GetComponentInParent<Canvas>() != null || !r.enabled) continue;
                 Vector3 p = r.transform.position;
-                sb.AppendLine($"world: {r.name} at ({p.x:0.0}, {p.y:0.0})");
+                string tint = r is SpriteRenderer sprite && sprite.color != Color.white ? $", tint {sprite.color}" : "";
+                sb.AppendLine($"world: {r.name} at ({p.x:0.0}, {p.y:0.0}), order {r.sortingOrder}{tint}");
             }
+            if (GameObject.Find("ARTabletopRoot") is { } ar) sb.AppendLine($"ar board: at {ar.transform.position} (screen {(Vector2)Camera.main.WorldToScreenPoint(ar.transform.position)}), scale {ar.transform.localScale.x:0.00}, turn {Mathf.DeltaAngle(0f, ar.transform.eulerAngles.y):0.0}, {(AR.ARTabletop.Instance.IsPlaced ? "placed" : "floating")}");
+            if (AR.WebcamTabletop.Instance?.GetComponentsInChildren<RectTransform>().FirstOrDefault(t => t.name == "Board") is { } wb) sb.AppendLine($"webcam board: at {wb.anchoredPosition}, size {wb.sizeDelta}, turn {Mathf.DeltaAngle(0f, wb.localEulerAngles.z):0.0}, {(AR.WebcamTabletop.Instance.IsPlaced ? "placed" : "floating")}");
+            if (Sound.AudioManager.Instance is { } audio) sb.AppendLine($"audio: music {audio.CurrentMusic} ({(audio.IsMusicAudible ? "audible" : "silent")} {audio.MusicOutputVolume:0.00}), ambience {audio.CurrentAmbience} ({audio.AmbienceOutputVolume:0.00}), master {AudioListener.volume:0.00}");
+            sb.AppendLine($"sounds: {AudioLog.OneShotCount} played, last: {string.Join(", ", AudioLog.OneShots.TakeLast(4).Select(o => $"{o.clip.name} {o.volumeScale:0.00}"))}");
             return sb.ToString();
         }
 

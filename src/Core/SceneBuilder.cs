@@ -35,8 +35,11 @@ namespace LucillesJourney.Core
         private const float Spacing = 3f;
         private const float RowY = 2f;
 
-        /// <summary>Every chapter room is the same plain box, centred on the origin.</summary>
-        private static readonly Rect Room = new Rect(-12f, -5f, 24f, 10f);
+        /// <summary>
+        /// Every chapter room is the same plain box, centred on the origin, wider than the 24-unit
+        /// view at 1920x1080, so the camera follows the player sideways.
+        /// </summary>
+        private static readonly Rect Room = new Rect(-16f, -5f, 32f, 10f);
 
         /// <summary>Four units below the row, so nothing is in range at the start.</summary>
         private static readonly Vector2 PlayerStart = new Vector2(0f, -2f);
@@ -98,6 +101,8 @@ namespace LucillesJourney.Core
             canvas.gameObject.AddComponent<MainMenuController>().Wire(begin, guide, settings, quit,
                 SettingsPanel(canvas), GuidePanel(canvas),
                 JourneyCatalog.Chapters.Select(ChapterData).ToArray());
+            // The scene's first selected control, so arrows and Enter work before any click.
+            UnityEngine.EventSystems.EventSystem.current?.SetSelectedGameObject(begin.gameObject);
         }
 
         /// <summary>The controls guide the menu falls back to when no JourneyUI exists.</summary>
@@ -228,7 +233,8 @@ namespace LucillesJourney.Core
 
         /// <summary>
         /// One object per objective: its Interactable, its narrative or choice, its prerequisite
-        /// lock, its saved state (a grey tint once done; packed steps vanish) and a marker above it.
+        /// lock, its saved state (a grey tint and a decoration once done; packed steps vanish) and a
+        /// marker above it.
         /// </summary>
         private static void BuildInteractable(ObjectiveInfo objective, Vector2 position)
         {
@@ -269,6 +275,12 @@ namespace LucillesJourney.Core
             marker.AddComponent<SpriteRenderer>().sortingOrder = WorldDepthSort.MarkerOrder;
             marker.AddComponent<ObjectiveMarker>().Configure(objective.Id);
             marker.AddComponent<EnvironmentStateGate>().Configure("!" + stateKey);
+
+            // A decoration on the object that the saved state shows (e.g. the watered garden).
+            GameObject decoration = new GameObject("Decoration");
+            decoration.transform.SetParent(go.transform, false);
+            decoration.AddComponent<SpriteRenderer>();
+            decoration.AddComponent<EnvironmentStateGate>().Configure(stateKey);
 
             go.SetActive(true);
         }

@@ -27,6 +27,11 @@ namespace LucillesJourney.Narrative
         private int lineIndex;
         private Action onComplete;
         private InputAction advanceAction;
+        /// <summary>
+        /// Space, Enter and gamepad South also interact and submit the selected button, so one
+        /// press may reach Advance twice in a frame; only the first use in a frame counts.
+        /// </summary>
+        private int lastUsedFrame = -1;
 
         public static NarrativePanelUI Instance { get; private set; }
 
@@ -113,6 +118,7 @@ namespace LucillesJourney.Narrative
         private void Show()
         {
             IsShowing = true;
+            lastUsedFrame = Time.frameCount;
             canvasGroup.alpha = 1f;
             canvasGroup.interactable = true;
             canvasGroup.blocksRaycasts = true;
@@ -121,6 +127,8 @@ namespace LucillesJourney.Narrative
 
         private void Advance()
         {
+            if (lastUsedFrame == Time.frameCount) return;
+            lastUsedFrame = Time.frameCount;
             UISound.Play("ui_advance", 0.7f, false);
             lineIndex++;
 

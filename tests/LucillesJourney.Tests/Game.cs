@@ -44,6 +44,9 @@ namespace LucillesJourney.Tests
 
         public static GameManager Manager => GameManager.Instance;
 
+        /// <summary>Value-type statics as their initializers first set them (.NET runs a type initializer only once).</summary>
+        private static readonly System.Collections.Generic.Dictionary<FieldInfo, object> FirstValues = new System.Collections.Generic.Dictionary<FieldInfo, object>();
+
         private static void ResetStatics()
         {
             foreach (Type t in typeof(GameManager).Assembly.GetTypes())
@@ -51,7 +54,9 @@ namespace LucillesJourney.Tests
                 if (t.IsGenericTypeDefinition) continue;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                    if (f.IsLiteral || f.IsInitOnly) continue;
+                    if (f.FieldType.IsValueType && !FirstValues.ContainsKey(f)) FirstValues[f] = f.GetValue(null);
+                    f.SetValue(null, f.FieldType.IsValueType ? FirstValues[f] : null);
                 }
                 t.TypeInitializer?.Invoke(null, null);
             }

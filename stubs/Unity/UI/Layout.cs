@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.UI layout components: LayoutElement, the layout groups,
 // ContentSizeFitter, AspectRatioFitter, LayoutRebuilder and RectOffset. They hold their settings;
-// the stand-in does not move children (a rebuild only runs the groups' SetLayout passes).
+// the stand-in does not move children (a rebuild only runs the groups' SetLayout passes), except
+// that AspectRatioFitter sizes its own rect to fit or envelope its parent.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -81,6 +82,17 @@ namespace UnityEngine.UI
         public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
         public AspectMode aspectMode { get; set; }
         public float aspectRatio { get; set; } = 1f;
+
+        /// <summary>FitInParent and EnvelopeParent stretch the rect over its parent, then size it to the ratio inside it or covering it (cropped).</summary>
+        protected virtual void Update()
+        {
+            if ((aspectMode != AspectMode.FitInParent && aspectMode != AspectMode.EnvelopeParent) || !(transform.parent is RectTransform parent)) return;
+            var rt = (RectTransform)transform;
+            Vector2 size = parent.rect.size;
+            rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.anchoredPosition = Vector2.zero;
+            rt.sizeDelta = (size.y * aspectRatio < size.x) ^ (aspectMode == AspectMode.FitInParent)
+                ? new Vector2(0f, size.x / aspectRatio - size.y) : new Vector2(size.y * aspectRatio - size.x, 0f);
+        }
     }
 
     public static class LayoutRebuilder
