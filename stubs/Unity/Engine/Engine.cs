@@ -146,7 +146,6 @@ namespace UnityEngine.StandIn
             sceneNames.Remove(ActiveSceneHandle);
             ActiveSceneHandle = nextSceneHandle++;
             sceneNames[ActiveSceneHandle] = name;
-            Time.SceneLoaded();
             SceneManager.RaiseSceneLoaded(SceneOf(ActiveSceneHandle));
         }
 
@@ -605,6 +604,5 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; } = true;
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 }

@@ -28,19 +28,14 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static float smoothDeltaTime => deltaTime;
         public static float fixedTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
         public static bool inFixedTimeStep { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        private static float levelLoadTime;
 
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = 0f; frameCount = 0; timeScale = 1f; levelLoadTime = 0f; }
-        internal static void SceneLoaded() { levelLoadTime = time; }
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = 0f; frameCount = 0; timeScale = 1f; }
         internal static void BeginFrame(float dt)
         {
             frameCount++;
@@ -58,48 +53,34 @@ namespace UnityEngine
         public static bool isEditor => platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static bool isPlaying => true;
-        public static bool isFocused => true;
         public static string persistentDataPath { get { Directory.CreateDirectory(Engine.DataPath); return Engine.DataPath; } }
-        public static string productName => "LucillesJourney";
         public static string version => "1.0";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static void Quit() => Engine.RequestQuit();
         public static void Quit(int exitCode) => Engine.RequestQuit();
 
         /// <summary>The stand-in grants every request at once.</summary>
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) => new AsyncOperation();
-        public static bool HasUserAuthorization(UserAuthorization mode) => true;
     }
 
     public static class Screen
     {
         public static int width => Engine.ScreenWidth;
         public static int height => Engine.ScreenHeight;
-        public static float dpi => 96f;
-        public static Rect safeArea => new Rect(0, 0, width, height);
-        public static bool fullScreen { get; set; }
-        public static int sleepTimeout { get; set; }
     }
 
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class Debug
     {
         private static string Text(object message) => message == null ? "Null" : message.ToString();
         public static void Log(object message) => Engine.Log(LogType.Log, Text(message));
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Engine.Log(LogType.Warning, Text(message));
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Engine.Log(LogType.Error, Text(message));
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Engine.ReportException(e);
         public static void LogException(Exception e, Object context) => Engine.ReportException(e);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
     }
 
     public static class Gizmos
@@ -107,7 +88,6 @@ namespace UnityEngine
         public static Color color { get; set; }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
     /// <summary>Kept in PlayerPrefs.json under persistentDataPath, written at every change.</summary>
@@ -146,12 +126,8 @@ namespace UnityEngine
         }
 
         public static void Save() { if (values != null) File.WriteAllText(FilePath, JsonSerializer.Serialize(values)); }
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
-        public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? (e.TryGetInt32(out int i) ? i : (int)e.GetSingle()) : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) =>
@@ -192,14 +168,6 @@ namespace UnityEngine
             try { return JsonSerializer.Deserialize(json, type, Compact); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            object fresh = FromJson(json, objectToOverwrite.GetType());
-            foreach (var f in objectToOverwrite.GetType().GetFields())
-            {
-                if (json.Contains("\"" + f.Name + "\"")) f.SetValue(objectToOverwrite, f.GetValue(fresh));
-            }
-        }
     }
 
     /// <summary>Loads files from Resources/ beside the game assembly; null when missing.</summary>
@@ -232,7 +200,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -248,9 +215,6 @@ namespace UnityEngine.SceneManagement
         private readonly string sceneName;
         internal Scene(int handle, string name) { this.handle = handle; sceneName = name; }
         public string name => sceneName;
-        public bool isLoaded => handle != 0;
-        public bool IsValid() => handle != 0;
-        public int buildIndex => -1;
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
@@ -276,6 +240,5 @@ namespace UnityEngine.SceneManagement
         /// <summary>The load finishes at the end of the current frame.</summary>
         public static void LoadScene(string sceneName) => Engine.RequestScene(sceneName);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.RequestScene(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName) { Engine.RequestScene(sceneName); return new AsyncOperation(); }
     }
 }
