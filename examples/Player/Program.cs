@@ -53,7 +53,8 @@ namespace LucillesJourney.Player
         {
             Engine.Log = (type, text) => output.WriteLine(type == LogType.Log ? "log: " + text : $"{type.ToString().ToLowerInvariant()}: {text}");
             Engine.Boot("MainMenu", typeof(GameManager).Assembly);
-            Engine.Step();
+            // The menu's entrance animation plays before the first command.
+            Engine.Run(2f);
         }
 
         /// <summary>Carries out one command line; unknown commands and missing targets are reported.</summary>
@@ -97,7 +98,8 @@ namespace LucillesJourney.Player
             Selectable target = Find<Selectable>(label, s => s.IsInteractable());
             if (target == null) { output.WriteLine($"no control \"{label}\""); return; }
             StandInUI.Click(target);
-            Engine.Step();
+            // A moment for what the click opens to show (a scene's first frames, a fade).
+            Engine.Run(0.1f);
         }
 
         private void Slide(string label, float value)
@@ -141,10 +143,18 @@ namespace LucillesJourney.Player
             Engine.Step();
         }
 
-        /// <summary>The visible control whose label or name matches, exact matches first.</summary>
+        /// <summary>
+        /// The active control whose label or name matches, exact matches first; visible controls
+        /// before those not yet faded in.
+        /// </summary>
         private static T Find<T>(string label, Func<T, bool> usable) where T : Selectable
         {
-            var candidates = StandInUI.VisibleSelectables().OfType<T>().Where(usable).ToList();
+            return Match(StandInUI.VisibleSelectables().OfType<T>().Where(usable).ToList(), label)
+                ?? Match(StandInUI.ActiveSelectables().OfType<T>().Where(usable).ToList(), label);
+        }
+
+        private static T Match<T>(List<T> candidates, string label) where T : Selectable
+        {
             return candidates.FirstOrDefault(s => string.Equals(Label(s), label, StringComparison.OrdinalIgnoreCase))
                 ?? candidates.FirstOrDefault(s => string.Equals(s.name, label, StringComparison.OrdinalIgnoreCase))
                 ?? candidates.FirstOrDefault(s => Label(s).IndexOf(label, StringComparison.OrdinalIgnoreCase) >= 0);

@@ -102,6 +102,8 @@ namespace LucillesJourney.Core
                 SettingsPanel(canvas), GuidePanel(canvas),
                 JourneyCatalog.Chapters.Select(ChapterData).ToArray());
             // The scene's first selected control, so arrows and Enter work before any click.
+            // Focus given by code is no hover, so its sound is held back.
+            UISound.Suppress(0.1f);
             UnityEngine.EventSystems.EventSystem.current?.SetSelectedGameObject(begin.gameObject);
         }
 

@@ -206,7 +206,10 @@ namespace LucillesJourney.Tests
         [Fact]
         public void BackdropEntranceShadowAndBobAreCreatedAndAnimate()
         {
-            using var game = new Game();
+            // Booted without the Player's entrance wait, to see the entrance from its first frame.
+            using var game = new Game(boot: false);
+            UnityEngine.StandIn.Engine.Boot("MainMenu", typeof(GameManager).Assembly);
+            UnityEngine.StandIn.Engine.Step();
             Assert.NotNull(GameObject.Find("Backdrop_Menu").GetComponent<MenuBackdrop>());
             Assert.NotNull(GameObject.Find("MenuEntrance"));
             Transform title = GameObject.Find("TitleBlock").transform;

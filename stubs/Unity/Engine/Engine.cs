@@ -23,7 +23,6 @@ namespace UnityEngine.StandIn
         private static readonly Dictionary<int, string> sceneNames = new Dictionary<int, string>();
         private static string pendingScene;
         private static int nextSceneHandle = 1;
-        private static long addSequence;
         private static float fixedAccumulator;
 
         internal static int ActiveSceneHandle { get; private set; }
@@ -399,7 +398,9 @@ namespace UnityEngine.StandIn
                 bool engineLevel = t.Assembly == typeof(Engine).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    #pragma warning disable SYSLIB0050 // [NonSerialized] marks the stand-in's playback state, which Unity does not copy.
                     if (f.IsNotSerialized || f.IsInitOnly && !engineLevel) continue;
+#pragma warning restore SYSLIB0050
                     if (!engineLevel && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     object v = f.GetValue(from);

@@ -9,12 +9,15 @@ namespace UnityEngine.EventSystems
     public static class StandInUI
     {
         /// <summary>Active selectables under an enabled canvas whose CanvasGroup alpha is above 0, in hierarchy order.</summary>
-        public static IEnumerable<Selectable> VisibleSelectables()
+        public static IEnumerable<Selectable> VisibleSelectables() => ActiveSelectables().Where(s => CanvasGroup.ChainAlpha(s.transform) > 0f);
+
+        /// <summary>Active selectables under an enabled canvas, seen or not (e.g. still fading in), in hierarchy order.</summary>
+        public static IEnumerable<Selectable> ActiveSelectables()
         {
             return Selectable.InHierarchyOrder().Where(s =>
             {
                 Canvas canvas = s.GetComponentInParent<Canvas>();
-                return canvas != null && canvas.enabled && CanvasGroup.ChainAlpha(s.transform) > 0f;
+                return canvas != null && canvas.enabled;
             });
         }
 
