@@ -88,7 +88,8 @@ namespace LucillesJourney.Tests
             game.Do("key escape", "click Play in AR (Camera)", "wait 0.5");
             Assert.Null(Screen);
             Assert.True(LucillesJourney.AR.WebcamTabletop.IsActive);
-            game.Do("tap 960 540", "key escape");
+            // The board still floats, so the camera mode holds the pause the screen opens over.
+            game.Do("key escape");
             Assert.Contains("[Leave AR (Camera)]", game.Screen());
             game.Do("click Leave AR (Camera)");
             Assert.False(LucillesJourney.AR.WebcamTabletop.IsActive);

@@ -122,6 +122,9 @@ namespace LucillesJourney.Gamification.UI
 
         private void Update()
         {
+            // A pause that another owner held and let go (leaving the camera mode from the pause
+            // screen) is taken over while a screen stays open.
+            if (IsAnyScreenOpen) HoldPause();
             hud.Tick();
         }
 
