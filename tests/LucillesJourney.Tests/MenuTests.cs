@@ -201,6 +201,9 @@ namespace LucillesJourney.Tests
             for (int i = 0; i < 8 && !game.Screen().Contains("selected: Credits"); i++) game.Do("key down");
             game.Do("key up", "key enter");
             Assert.Equal("ControlsScreen", Screen);
+            // Closing the screen gives the menu its selection back, so the keys go on working.
+            game.Do("key escape", "key down");
+            Assert.Contains("selected: Credits", game.Screen());
         }
 
         [Fact]

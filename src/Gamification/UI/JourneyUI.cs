@@ -29,6 +29,8 @@ namespace LucillesJourney.Gamification.UI
         private RectTransform screenLayer;
         /// <summary>Set only while a pause this component asked for is in place.</summary>
         private GameManager pauseOwner;
+        /// <summary>The scene's own selection when the first screen opened, given back when the last closes.</summary>
+        private GameObject sceneSelection;
 
         public bool IsAnyScreenOpen => stack.Count > 0;
 
@@ -195,6 +197,13 @@ namespace LucillesJourney.Gamification.UI
             else
             {
                 ReleasePause();
+                // Only a control of the scene's own (such as a menu button) is selected again; the
+                // HUD's buttons are left unselected, so Space and Enter do not press them.
+                if (sceneSelection != null && sceneSelection.activeInHierarchy && !sceneSelection.transform.IsChildOf(transform))
+                {
+                    UISound.Suppress(0.1f);
+                    EventSystem.current?.SetSelectedGameObject(sceneSelection);
+                }
             }
         }
 
@@ -226,6 +235,7 @@ namespace LucillesJourney.Gamification.UI
         private void Show(JourneyScreen screen)
         {
             if (CurrentScreen != null && CurrentScreen != screen) CurrentScreen.Root.SetActive(false);
+            else if (CurrentScreen == null) sceneSelection = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
             stack.Remove(screen);
             stack.Add(screen);
             HoldPause();
