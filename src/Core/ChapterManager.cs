@@ -163,8 +163,8 @@ namespace LucillesJourney.Core
             // Completing the chapter first runs the achievement evaluation in its batch, so those
             // achievements appear in the gained list.
             GameManager.Instance.CompleteChapter(chapterData.chapterId);
-            // Reached from the last objective's event, its batch is still open and evaluates only
-            // when it closes, so evaluation runs here too.
+            // Reached straight from the last objective's event (no outro), its batch is still open
+            // and evaluates only when it closes, so evaluation runs here too.
             AchievementService.Evaluate();
             JourneyUI journey = JourneyUI.Instance;
             if (journey != null)

@@ -236,13 +236,18 @@ namespace LucillesJourney.Tests
             Object.FindObjectsByType<RectTransform>(FindObjectsSortMode.None).Where(t => t.name == "Toast")
                 .Select(t => string.Join(" / ", t.GetComponentsInChildren<TMPro.TMP_Text>().Select(x => x.text))));
 
-        [Fact]
-        public void TheLastRequiredObjectiveShowsTheSummaryAndContinueLoadsTheNextChapter()
+        /// <summary>Space and South also submit: the press that opens the summary must not press its Continue.</summary>
+        [Theory]
+        [InlineData("key e")]
+        [InlineData("key space")]
+        [InlineData("key <Gamepad>/buttonSouth")]
+        public void TheLastRequiredObjectiveShowsTheSummaryAndContinueLoadsTheNextChapter(string use)
         {
             using var game = InChapter();
-            game.Do("hold w 0.8", "hold a 1", "key e", "hold a 1", "key e", "wait 0.5");
+            game.Do("hold w 0.8", "hold a 1", "key e", "hold a 1", use, "wait 0.5");
             string screen = game.Screen();
             Assert.Contains("screen ChapterSummaryScreen", screen);
+            Assert.Contains("selected: Continue", screen);
             Assert.Contains("2 of 2", screen);
             // Earned by the chapter's last objective.
             Assert.Contains("Everyday Rituals", screen);

@@ -31,6 +31,11 @@ namespace LucillesJourney.Gamification.UI
         private GameManager pauseOwner;
         /// <summary>The scene's own selection when the first screen opened, given back when the last closes.</summary>
         private GameObject sceneSelection;
+        /// <summary>
+        /// The frame the top screen opened in. Its first control is focused in the next frame, so the
+        /// press that opened it (Space and gamepad South also interact) does not also submit it.
+        /// </summary>
+        private int openedFrame = -1;
 
         public bool IsAnyScreenOpen => stack.Count > 0;
 
@@ -127,6 +132,7 @@ namespace LucillesJourney.Gamification.UI
             // A pause that another owner held and let go (leaving the camera mode from the pause
             // screen) is taken over while a screen stays open.
             if (IsAnyScreenOpen) HoldPause();
+            if (Time.frameCount == openedFrame + 1 && CurrentScreen != null) Focus(CurrentScreen);
             hud.Tick();
         }
 
@@ -243,7 +249,8 @@ namespace LucillesJourney.Gamification.UI
             screen.Root.SetActive(true);
             screen.OnOpen();
             screen.Refresh();
-            Focus(screen);
+            EventSystem.current?.SetSelectedGameObject(null);
+            openedFrame = Time.frameCount;
         }
 
         private static void Focus(JourneyScreen screen)

@@ -14,8 +14,7 @@ namespace UnityEngine
     public struct Pose
     {
         public Vector3 position;
-        public Quaternion rotation;
-        public Pose(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
+        public Pose(Vector3 position, Quaternion rotation) { this.position = position; }
     }
 }
 

@@ -7,7 +7,6 @@ namespace UnityEngine.XR.ARSubsystems
     [Flags]
     public enum TrackableType
     {
-        None = 0,
         PlaneWithinPolygon = 1,
         PlaneWithinBounds = 2,
         PlaneWithinInfinity = 4,
@@ -18,9 +17,9 @@ namespace UnityEngine.XR.ARSubsystems
     }
 
     [Flags]
-    public enum PlaneDetectionMode { None = 0, Horizontal = 1, Vertical = 2 }
+    public enum PlaneDetectionMode { Horizontal = 1, Vertical = 2 }
 
-    public enum PlaneAlignment { None = 0, HorizontalUp = 100, HorizontalDown = 101, Vertical = 200, NotAxisAligned = 300 }
+    public enum PlaneAlignment { None = 0, HorizontalUp = 100 }
 
     public struct TrackableId : IEquatable<TrackableId>
     {
@@ -30,8 +29,6 @@ namespace UnityEngine.XR.ARSubsystems
         public bool Equals(TrackableId other) => subId1 == other.subId1 && subId2 == other.subId2;
         public override bool Equals(object obj) => obj is TrackableId other && Equals(other);
         public override int GetHashCode() => HashCode.Combine(subId1, subId2);
-        public static bool operator ==(TrackableId a, TrackableId b) => a.Equals(b);
-        public static bool operator !=(TrackableId a, TrackableId b) => !a.Equals(b);
         public override string ToString() => $"{subId1:X16}-{subId2:X16}";
     }
 }

@@ -6,7 +6,7 @@ namespace Unity.XR.CoreUtils
 {
     public class XROrigin : MonoBehaviour
     {
-        public enum TrackingOriginMode { NotSpecified, Device, Floor }
+        public enum TrackingOriginMode { NotSpecified, Device }
 
         private Transform trackablesParent;
 

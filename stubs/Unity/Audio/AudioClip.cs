@@ -36,14 +36,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Copies interleaved samples out from offsetSamples on (as many as fit).</summary>
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            Array.Copy(this.data, start, data, 0, Math.Min(data.Length, this.data.Length - start));
-            return true;
-        }
-
         /// <summary>
         /// Reads a RIFF/WAVE file: channels and rate from its "fmt " chunk, 8- or 16-bit PCM samples
         /// from its "data" chunk. Null when the file is not a WAV.

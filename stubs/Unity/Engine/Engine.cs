@@ -31,8 +31,6 @@ namespace UnityEngine.StandIn
         public static event Action BeforeFrame;
         internal static event Action FixedStep;
         internal static event Action AfterUpdate;
-        /// <summary>Raised by Application.Quit.</summary>
-        public static event Action QuitRequestedEvent;
         /// <summary>Every Debug message, with its type. The Player prints them.</summary>
         public static Action<LogType, string> Log = (type, text) => Console.WriteLine(type == LogType.Log ? text : $"[{type}] {text}");
 
@@ -102,17 +100,14 @@ namespace UnityEngine.StandIn
             while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6f && Time.timeScale > 0f)
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
-                Time.inFixedTimeStep = true;
                 Broadcast("FixedUpdate");
                 FixedStep?.Invoke();
-                Time.inFixedTimeStep = false;
             }
             RunStarts();
             Broadcast("Update");
             AfterUpdate?.Invoke();
-            RunCoroutines(false);
+            RunCoroutines();
             Broadcast("LateUpdate");
-            RunCoroutines(true);
             EndFrame();
         }
 
@@ -156,7 +151,6 @@ namespace UnityEngine.StandIn
             if (QuitRequested) return;
             QuitRequested = true;
             Broadcast("OnApplicationQuit", activeOnly: true);
-            QuitRequestedEvent?.Invoke();
         }
 
         /// <summary>Sends OnApplicationPause(paused) to every active script, as a phone going to the background does.</summary>
@@ -476,12 +470,10 @@ namespace UnityEngine.StandIn
         {
             public MonoBehaviour owner;
             public Coroutine handle;
-            public IEnumerator root;
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             public object waitFor;
-            public float waitUntil;
             public int frame;
-            public bool endOfFrame;
+            public float waitUntil;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
@@ -492,16 +484,11 @@ namespace UnityEngine.StandIn
                 Debug.LogError($"Coroutine couldn't be started because the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var state = new CoroutineState { owner = owner, root = routine, handle = new Coroutine() };
+            var state = new CoroutineState { owner = owner, handle = new Coroutine() };
             state.stack.Push(routine);
             coroutines.Add(state);
             Advance(state);
             return state.handle;
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, object routine)
-        {
-            foreach (CoroutineState s in coroutines.Where(c => c.owner == owner && (c.handle == routine || c.root == routine)).ToList()) Finish(s);
         }
 
         internal static void StopAllCoroutines(MonoBehaviour owner)
@@ -515,34 +502,33 @@ namespace UnityEngine.StandIn
             s.handle.done = true;
         }
 
-        private static bool Ready(CoroutineState s, bool endOfFrame)
+        private static bool Ready(CoroutineState s)
         {
-            if (s.endOfFrame != endOfFrame) return false;
-            if (!endOfFrame && s.frame == Time.frameCount) return false;
+            if (s.frame == Time.frameCount) return false;
             switch (s.waitFor)
             {
                 case null: return true;
-                case WaitForSeconds w: return Time.time >= s.waitUntil;
                 case Coroutine c: return c.done;
                 case AsyncOperation op: return op.isDone;
-                case CustomYieldInstruction cy: return !cy.keepWaiting;
+                case WaitForSeconds w: return Time.time >= s.waitUntil;
+                case WaitForSecondsRealtime r: return Time.unscaledTime >= s.waitUntil;
                 default: return true;
             }
         }
 
-        private static void RunCoroutines(bool endOfFrame)
+        private static void RunCoroutines()
         {
             foreach (CoroutineState s in coroutines.ToList())
             {
                 if (!coroutines.Contains(s)) continue;
                 if (!s.owner || !s.owner.gameObject.activeInHierarchy) { Finish(s); continue; }
-                if (Ready(s, endOfFrame)) Advance(s);
+                if (Ready(s)) Advance(s);
             }
         }
 
         private static void Advance(CoroutineState s)
         {
-            s.waitFor = null; s.endOfFrame = false;
+            s.waitFor = null;
             while (s.stack.Count > 0)
             {
                 IEnumerator top = s.stack.Peek();
@@ -552,11 +538,11 @@ namespace UnityEngine.StandIn
                 if (!coroutines.Contains(s)) return;
                 if (!more) { s.stack.Pop(); continue; }
                 object y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { s.stack.Push(nested); continue; }
+                if (y is IEnumerator nested) { s.stack.Push(nested); continue; }
                 s.waitFor = y;
                 s.frame = Time.frameCount;
                 if (y is WaitForSeconds w) s.waitUntil = Time.time + w.seconds;
-                else if (y is WaitForEndOfFrame) s.endOfFrame = true;
+                else if (y is WaitForSecondsRealtime r) s.waitUntil = Time.unscaledTime + r.waitTime;
                 return;
             }
             Finish(s);
@@ -568,42 +554,20 @@ namespace UnityEngine
 {
     public class YieldInstruction { }
     public sealed class Coroutine : YieldInstruction { internal bool done; }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    /// <summary>Waits in scaled time, so it stops while the game is paused.</summary>
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public abstract class CustomYieldInstruction : IEnumerator
+    /// <summary>Waits in unscaled time, so it runs on while the game is paused.</summary>
+    public sealed class WaitForSecondsRealtime : YieldInstruction
     {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
         public float waitTime { get; set; }
-        private readonly float until;
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;
-        public float progress => isDone ? 1f : 0f;
     }
 }

@@ -11,15 +11,15 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
+        OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
         LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
     }
 
-    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+    public enum UserAuthorization { WebCam = 1 }
 
     public static class Time
     {
@@ -27,15 +27,12 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float fixedTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
-        public static bool inFixedTimeStep { get; internal set; }
         public static float timeScale { get; set; } = 1f;
 
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = 0f; frameCount = 0; timeScale = 1f; }
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; frameCount = 0; timeScale = 1f; }
         internal static void BeginFrame(float dt)
         {
             frameCount++;
@@ -43,7 +40,6 @@ namespace UnityEngine
             unscaledTime += dt;
             deltaTime = Math.Min(dt, maximumDeltaTime) * timeScale;
             time += deltaTime;
-            fixedTime = time;
         }
     }
 
@@ -52,11 +48,8 @@ namespace UnityEngine
         public static RuntimePlatform platform => Engine.Platform;
         public static bool isEditor => platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-        public static bool isPlaying => true;
         public static string persistentDataPath { get { Directory.CreateDirectory(Engine.DataPath); return Engine.DataPath; } }
-        public static string version => "1.0";
         public static void Quit() => Engine.RequestQuit();
-        public static void Quit(int exitCode) => Engine.RequestQuit();
 
         /// <summary>The stand-in grants every request at once.</summary>
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) => new AsyncOperation();
@@ -78,16 +71,12 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Engine.Log(LogType.Error, Text(message));
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception e) => Engine.ReportException(e);
-        public static void LogException(Exception e, Object context) => Engine.ReportException(e);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
     }
 
     public static class Gizmos
     {
         public static Color color { get; set; }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
     /// <summary>Kept in PlayerPrefs.json under persistentDataPath, written at every change.</summary>
@@ -132,8 +121,6 @@ namespace UnityEngine
             Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? (e.TryGetInt32(out int i) ? i : (int)e.GetSingle()) : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) =>
             Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
-        public static string GetString(string key, string defaultValue = "") =>
-            Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
     }
 
     /// <summary>Public fields only, as Unity's serializer; handed on to System.Text.Json.</summary>
@@ -159,7 +146,6 @@ namespace UnityEngine
             };
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? Pretty : Compact);
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type)
@@ -176,7 +162,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             string key = type.Name + ":" + path;
@@ -202,12 +187,12 @@ namespace UnityEngine
 
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -215,8 +200,6 @@ namespace UnityEngine.SceneManagement
         private readonly string sceneName;
         internal Scene(int handle, string name) { this.handle = handle; sceneName = name; }
         public string name => sceneName;
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
         public override int GetHashCode() => handle;
     }
@@ -239,6 +222,5 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>The load finishes at the end of the current frame.</summary>
         public static void LoadScene(string sceneName) => Engine.RequestScene(sceneName);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.RequestScene(sceneName);
     }
 }

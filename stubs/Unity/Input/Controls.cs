@@ -20,7 +20,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; internal set; }
         public InputControl parent { get; private set; }
-        public InputDevice device => parent == null ? this as InputDevice : parent.device;
         public string path => parent == null ? "/" + name : parent.path + "/" + name;
 
         public override string ToString() => $"{GetType().Name}:{path}";
@@ -107,11 +106,7 @@ namespace UnityEngine.InputSystem.Controls
         public bool wasReleasedThisFrame => value < PressPoint && previous >= PressPoint;
     }
 
-    public class KeyControl : ButtonControl
-    {
-        public Key keyCode { get; }
-        internal KeyControl(Key key) { keyCode = key; }
-    }
+    public class KeyControl : ButtonControl { }
 
     public class IntegerControl : InputControl<int>
     {

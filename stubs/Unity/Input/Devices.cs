@@ -16,7 +16,7 @@ namespace UnityEngine.InputSystem
         LeftShift, RightShift, Escape, LeftArrow, RightArrow, UpArrow, DownArrow, NumpadPlus, NumpadMinus,
     }
 
-    public enum TouchPhase { None, Began, Moved, Ended, Canceled, Stationary }
+    public enum TouchPhase { None, Began, Moved, Ended, Stationary }
 
     public class InputDevice : InputControl
     {
@@ -56,19 +56,16 @@ namespace UnityEngine.InputSystem
             {
                 if (key == Key.None) continue;
                 string keyName = key.ToString();
-                keys[key] = Add(char.ToLowerInvariant(keyName[0]) + keyName.Substring(1), new KeyControl(key));
+                keys[key] = Add(char.ToLowerInvariant(keyName[0]) + keyName.Substring(1), new KeyControl());
             }
             shiftKey = Add("shift", new ButtonControl());
             shiftKey.DeriveFrom(() => Mathf.Max(leftShiftKey.value, rightShiftKey.value));
         }
 
-        public KeyControl this[Key key] => keys.TryGetValue(key, out KeyControl control) ? control : throw new ArgumentOutOfRangeException(nameof(key));
-
         /// <summary>Either shift key.</summary>
         public ButtonControl shiftKey { get; }
         public KeyControl spaceKey => keys[Key.Space];
         public KeyControl enterKey => keys[Key.Enter];
-        public KeyControl tabKey => keys[Key.Tab];
         public KeyControl escapeKey => keys[Key.Escape];
         public KeyControl leftShiftKey => keys[Key.LeftShift];
         public KeyControl rightShiftKey => keys[Key.RightShift];
@@ -81,30 +78,15 @@ namespace UnityEngine.InputSystem
         public KeyControl numpadPlusKey => keys[Key.NumpadPlus];
         public KeyControl numpadMinusKey => keys[Key.NumpadMinus];
         public KeyControl aKey => keys[Key.A];
-        public KeyControl bKey => keys[Key.B];
         public KeyControl cKey => keys[Key.C];
         public KeyControl dKey => keys[Key.D];
-        public KeyControl eKey => keys[Key.E];
         public KeyControl fKey => keys[Key.F];
-        public KeyControl gKey => keys[Key.G];
         public KeyControl hKey => keys[Key.H];
-        public KeyControl iKey => keys[Key.I];
-        public KeyControl jKey => keys[Key.J];
-        public KeyControl kKey => keys[Key.K];
-        public KeyControl lKey => keys[Key.L];
         public KeyControl mKey => keys[Key.M];
-        public KeyControl nKey => keys[Key.N];
-        public KeyControl oKey => keys[Key.O];
-        public KeyControl pKey => keys[Key.P];
-        public KeyControl qKey => keys[Key.Q];
-        public KeyControl rKey => keys[Key.R];
         public KeyControl sKey => keys[Key.S];
         public KeyControl tKey => keys[Key.T];
-        public KeyControl uKey => keys[Key.U];
-        public KeyControl vKey => keys[Key.V];
         public KeyControl wKey => keys[Key.W];
         public KeyControl xKey => keys[Key.X];
-        public KeyControl yKey => keys[Key.Y];
         public KeyControl zKey => keys[Key.Z];
     }
 

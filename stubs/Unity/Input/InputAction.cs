@@ -27,14 +27,11 @@ namespace UnityEngine.InputSystem
         internal readonly List<Binding> bindings = new List<Binding>();
         private object value;
         private bool pressed;
-        private int pressedFrame = -1, releasedFrame = -1, performedFrame = -1;
 
         public string name { get; }
         public InputActionType type { get; }
         public bool enabled { get; private set; }
         public InputActionPhase phase { get; private set; }
-        /// <summary>Performed in this frame.</summary>
-        public bool triggered => performedFrame == Time.frameCount;
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -78,9 +75,6 @@ namespace UnityEngine.InputSystem
         public void Dispose() => Disable();
 
         public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value);
-        public bool IsPressed() => pressed;
-        public bool WasPressedThisFrame() => pressedFrame == Time.frameCount;
-        public bool WasReleasedThisFrame() => releasedFrame == Time.frameCount;
 
         public override string ToString() => name ?? "<Unnamed>";
 
@@ -155,22 +149,16 @@ namespace UnityEngine.InputSystem
             if (!pressed && actuation >= ButtonControl.PressPoint)
             {
                 pressed = true;
-                pressedFrame = Time.frameCount;
                 return true;
             }
-            if (pressed && actuation < ReleasePoint)
-            {
-                pressed = false;
-                releasedFrame = Time.frameCount;
-            }
+            if (pressed && actuation < ReleasePoint) pressed = false;
             return false;
         }
 
         private void Fire(Action<CallbackContext> handlers, InputControl control)
         {
-            if (phase == InputActionPhase.Performed) performedFrame = Time.frameCount;
             if (handlers == null) return;
-            var context = new CallbackContext(this, control, phase, value);
+            var context = new CallbackContext(this, control, phase);
             foreach (Action<CallbackContext> handler in handlers.GetInvocationList())
             {
                 try { handler(context); }
@@ -238,24 +226,16 @@ namespace UnityEngine.InputSystem
 
         public struct CallbackContext
         {
-            private readonly object value;
-
-            internal CallbackContext(InputAction action, InputControl control, InputActionPhase phase, object value)
+            internal CallbackContext(InputAction action, InputControl control, InputActionPhase phase)
             {
                 this.action = action;
                 this.control = control;
                 this.phase = phase;
-                this.value = value;
             }
 
             public InputAction action { get; }
             public InputControl control { get; }
             public InputActionPhase phase { get; }
-            public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
-
-            public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value);
         }
     }
 

@@ -6,13 +6,12 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
 
         /// <summary>The point itself when it lies inside, else the nearest point on the edge.</summary>
         public Vector2 ClosestPoint(Vector2 position) => Closest(position);
 
-        internal Vector2 Center => transform.TransformPoint(offset);
+        internal Vector2 Center => transform.position;
         internal abstract Vector2 Closest(Vector2 p);
         internal abstract bool Contains(Vector2 p);
         /// <summary>Fraction of the way from a to b where the segment enters the shape (0 if a is inside), or infinity.</summary>

@@ -11,8 +11,6 @@ namespace UnityEngine
     {
         private int mask;
 
-        public int value { get => mask; set => mask = value; }
-
         public static implicit operator int(LayerMask layerMask) => layerMask.mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { mask = intVal };
 
@@ -41,8 +39,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics2D
@@ -82,8 +78,6 @@ namespace UnityEngine
                 if (t >= best) continue;
                 best = t;
                 hit.collider = c;
-                hit.point = Vector2.Lerp(start, end, t);
-                hit.distance = (end - start).magnitude * t;
             }
             return hit;
         }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+    public enum PrimitiveType { Quad = 5 }
 
     public class Renderer : Component
     {
@@ -27,14 +27,11 @@ namespace UnityEngine
 
         public Rect rect { get; private set; }
         public Texture2D texture { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        /// <summary>In pixels from the rect's bottom-left corner, as Unity reports it.</summary>
-        public Vector2 pivot { get; private set; }
 
-        /// <summary>pivot is normalised (0.5, 0.5 = centre), as in Unity.</summary>
+        /// <summary>The stand-in draws nothing, so the pivot and pixels per unit are not kept.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
-            return new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, pivot = Vector2.Scale(pivot, rect.size) };
+            return new Sprite { texture = texture, rect = rect };
         }
     }
 
@@ -54,9 +51,8 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
 
-        public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
         public Color color { get; set; } = Color.white;
     }

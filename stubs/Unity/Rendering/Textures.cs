@@ -6,9 +6,9 @@ using Unity.Collections;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
     public class Texture : Object
@@ -53,21 +53,13 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             w = Math.Max(1, width);
             h = Math.Max(1, height);
-            format = textureFormat;
         }
 
-        public TextureFormat format { get; }
-
-        public void SetPixel(int x, int y, Color color) => Pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)] = color;
-        public Color GetPixel(int x, int y) => Texel(x, y);
-        public void SetPixels(Color[] colors) { Color32[] p = Pixels; for (int i = 0; i < p.Length && i < colors.Length; i++) p[i] = colors[i]; }
         public void SetPixels32(Color32[] colors) => Array.Copy(colors, Pixels, Math.Min(colors.Length, w * h));
-        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
 
         /// <summary>The CPU buffer is the texture, so there is nothing to upload.</summary>
         public void Apply() { }
@@ -112,7 +104,6 @@ namespace UnityEngine
         public bool useMipMap { get; set; }
 
         public bool Create() { _ = Pixels; return true; }
-        public bool IsCreated() => true;
         /// <summary>Frees the buffer; the next use starts from transparent black, as released GPU memory does.</summary>
         public void Release() => FreePixels();
 
@@ -165,8 +156,6 @@ namespace Unity.Collections
         private T[] items;
         internal NativeArray(T[] array) { items = array; }
 
-        public int Length => items?.Length ?? 0;
-        public bool IsCreated => items != null;
         public T this[int index] { get => items[index]; set => items[index] = value; }
         public void Dispose() { items = null; }
     }

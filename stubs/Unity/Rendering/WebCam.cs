@@ -95,8 +95,6 @@ namespace UnityEngine
             playing.Remove(this);
         }
 
-        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
-
         internal override void OnDestroyedInternal() => Stop();
 
         internal static void StopAll() { foreach (WebCamTexture t in playing.ToList()) t.Stop(); }

@@ -3,7 +3,7 @@
 // scaleFactor, so world space is screen pixels.
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, LowerCenter }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -15,7 +15,6 @@ namespace UnityEngine
         /// <summary>A screen-space root canvas is scaled by it, so its world space stays screen pixels.</summary>
         public float scaleFactor { get => scale; set { scale = value; ApplyScale(); } }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
 
         /// <summary>No other Canvas above it in the hierarchy.</summary>
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;

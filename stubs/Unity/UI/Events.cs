@@ -13,7 +13,6 @@ namespace UnityEngine.Events
         private readonly List<Delegate> calls = new List<Delegate>();
 
         protected void AddCall(Delegate call) { if (call != null) calls.Add(call); }
-        protected void RemoveCall(Delegate call) { calls.RemoveAll(c => c.Equals(call)); }
         /// <summary>A snapshot, so listeners added or removed while invoking wait for the next Invoke.</summary>
         protected Delegate[] Calls => calls.ToArray();
 
@@ -27,7 +26,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
         public void Invoke() { foreach (Delegate d in Calls) ((UnityAction)d)(); }
     }
 
@@ -35,7 +33,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
         public void Invoke(T0 arg0) { foreach (Delegate d in Calls) ((UnityAction<T0>)d)(arg0); }
     }
 }

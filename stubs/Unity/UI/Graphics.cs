@@ -15,15 +15,14 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => (RectTransform)transform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
     }
 
     public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum Type { Simple, Sliced, Filled }
+        public enum FillMethod { Horizontal, Radial360 }
 
         [SerializeField] private float m_FillAmount = 1f;
 
@@ -50,20 +49,18 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
         public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
         [SerializeField] private ScaleMode m_UiScaleMode;
         [SerializeField] private Vector2 m_ReferenceResolution = new Vector2(800, 600);
         [SerializeField] private ScreenMatchMode m_ScreenMatchMode;
         [SerializeField] private float m_MatchWidthOrHeight;
-        [SerializeField] private float m_ScaleFactor = 1f;
 
         public ScaleMode uiScaleMode { get => m_UiScaleMode; set { m_UiScaleMode = value; Apply(); } }
         public Vector2 referenceResolution { get => m_ReferenceResolution; set { m_ReferenceResolution = value; Apply(); } }
         public ScreenMatchMode screenMatchMode { get => m_ScreenMatchMode; set { m_ScreenMatchMode = value; Apply(); } }
         public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set { m_MatchWidthOrHeight = value; Apply(); } }
-        public float scaleFactor { get => m_ScaleFactor; set { m_ScaleFactor = Mathf.Max(0.01f, value); Apply(); } }
 
         protected override void OnEnable() { base.OnEnable(); Apply(); }
         protected virtual void Update() => Apply();
@@ -78,7 +75,7 @@ namespace UnityEngine.UI
         {
             Canvas canvas = GetComponent<Canvas>();
             if (canvas == null || !isActiveAndEnabled) return;
-            if (m_UiScaleMode != ScaleMode.ScaleWithScreenSize) { canvas.scaleFactor = m_ScaleFactor; return; }
+            if (m_UiScaleMode != ScaleMode.ScaleWithScreenSize) { canvas.scaleFactor = 1f; return; }
             float w = Screen.width / m_ReferenceResolution.x, h = Screen.height / m_ReferenceResolution.y;
             float scale;
             switch (m_ScreenMatchMode)

@@ -34,7 +34,7 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None = 0, Automatic = 3 }
         public Mode mode { get; set; }
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
@@ -47,7 +47,7 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler,
         IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { ColorTint, SpriteSwap }
 
         private static readonly List<Selectable> enabledSelectables = new List<Selectable>();
 
@@ -143,7 +143,6 @@ namespace UnityEngine.UI
 
         /// <summary>Fires onValueChanged only when the value changes.</summary>
         public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         private void Set(bool value, bool notify)
         {
@@ -168,17 +167,16 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// Value clamped to min..max (rounded with wholeNumbers), onValueChanged on change. A pointer press
+    /// Value clamped to min..max, onValueChanged on change. A pointer press
     /// or drag sets the value from the pointer's place across the handle's (or fill's) area.
     /// </summary>
     public class Slider : Selectable, IDragHandler
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight, RightToLeft, TopToBottom }
         public class SliderEvent : UnityEvent<float> { }
 
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] private float m_Value;
         [SerializeField] private Direction m_Direction;
         [SerializeField] private RectTransform m_FillRect;
@@ -188,9 +186,7 @@ namespace UnityEngine.UI
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public float value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
         public float normalizedValue
         {
             get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
@@ -204,11 +200,7 @@ namespace UnityEngine.UI
         private int Axis => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? 0 : 1;
         private bool Reversed => m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
 
-        private float Clamp(float input)
-        {
-            float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
-            return m_WholeNumbers ? Mathf.Round(v) : v;
-        }
+        private float Clamp(float input) => Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
 
         private void Set(float input, bool notify)
         {
@@ -287,7 +279,7 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight, BottomToTop }
 
         [SerializeField] private float m_Value;
 
@@ -303,7 +295,7 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
+        public enum ScrollbarVisibility { Permanent, AutoHideAndExpandViewport }
 
         [SerializeField] private float m_VerticalNormalizedPosition = 1f;
 
