@@ -188,7 +188,8 @@ namespace LucillesJourney.Player
                 if (r.GetComponentInParent<Canvas>() != null || !r.enabled) continue;
                 Vector3 p = r.transform.position;
                 string tint = r is SpriteRenderer sprite && sprite.color != Color.white ? $", tint {sprite.color}" : "";
-                sb.AppendLine($"world: {r.name} at ({p.x:0.0}, {p.y:0.0}), order {r.sortingOrder}{tint}");
+                string frame = r is SpriteRenderer shown && shown.sprite != null ? $", sprite {shown.sprite.name}" : "";
+                sb.AppendLine($"world: {r.name} at ({p.x:0.0}, {p.y:0.0}), order {r.sortingOrder}{frame}{tint}");
             }
             if (GameObject.Find("ARTabletopRoot") is { } ar) sb.AppendLine($"ar board: at {ar.transform.position} (screen {(Vector2)Camera.main.WorldToScreenPoint(ar.transform.position)}), scale {ar.transform.localScale.x:0.00}, turn {Mathf.DeltaAngle(0f, ar.transform.eulerAngles.y):0.0}, {(AR.ARTabletop.Instance.IsPlaced ? "placed" : "floating")}");
             if (AR.WebcamTabletop.Instance?.GetComponentsInChildren<RectTransform>().FirstOrDefault(t => t.name == "Board") is { } wb) sb.AppendLine($"webcam board: at {wb.anchoredPosition}, size {wb.sizeDelta}, turn {Mathf.DeltaAngle(0f, wb.localEulerAngles.z):0.0}, {(AR.WebcamTabletop.Instance.IsPlaced ? "placed" : "floating")}");

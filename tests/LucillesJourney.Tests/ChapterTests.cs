@@ -52,6 +52,20 @@ namespace LucillesJourney.Tests
         }
 
         [Fact]
+        public void WalkingCyclesTheWalkFramesAndStoppingShowsTheIdlePose()
+        {
+            using var game = InChapter();
+            Assert.Equal("lucille_down_idle", Sprite("Player").sprite.name);
+            // A frame lasts 0.13 s and every walk starts from frame 0.
+            game.Do("hold d 0.1");
+            Assert.Equal("lucille_right_walk0", Sprite("Player").sprite.name);
+            game.Do("wait 0.2");
+            Assert.Equal("lucille_right_idle", Sprite("Player").sprite.name);
+            game.Do("hold d 0.3");
+            Assert.Equal("lucille_right_walk2", Sprite("Player").sprite.name);
+        }
+
+        [Fact]
         public void AWallStopsThePlayerWhileTheCameraAndSortingOrderFollow()
         {
             using var game = InChapter();

@@ -229,6 +229,21 @@ namespace LucillesJourney.Tests
         }
 
         [Fact]
+        public void BackdropLayersFollowThePointerCloudsDriftAndTheTitleHasItsOrnament()
+        {
+            using var game = new Game();
+            Transform stage = GameObject.Find("Backdrop_Menu").transform.Find("Stage");
+            var ground = (RectTransform)stage.Find("menu_ground");
+            var cloud = (RectTransform)stage.Find("Clouds").GetChild(0);
+            Vector2 groundAt = ground.anchoredPosition, cloudAt = cloud.anchoredPosition;
+            game.Do("pointer 1900 540", "wait 2");
+            // A parallax layer shifts away from the pointer; the clouds drift left on their own.
+            Assert.True(ground.anchoredPosition.x < groundAt.x);
+            Assert.True(cloud.anchoredPosition.x < cloudAt.x);
+            Assert.NotNull(GameObject.Find("TitleBlock").transform.Find("TitleOrnament"));
+        }
+
+        [Fact]
         public void ReducedMotionShowsTheMenuAtOnceAndHoldsTheTitleStill()
         {
             string data;

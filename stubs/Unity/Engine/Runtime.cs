@@ -182,6 +182,16 @@ namespace UnityEngine
                 return new TextAsset(File.ReadAllBytes(file));
             if (typeof(AudioClip).IsAssignableFrom(type) || (type == typeof(Object) && ext == ".wav"))
                 return ext == ".wav" ? AudioClip.LoadWav(file) : null;
+            if (typeof(Sprite).IsAssignableFrom(type) && ext == ".png")
+            {
+                // A whole-texture sprite, pivot in the centre, 100 pixels per unit: Unity's import defaults.
+                StbImageSharp.ImageResult image = StbImageSharp.ImageResult.FromMemory(File.ReadAllBytes(file), StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+                var texture = new Texture2D(image.Width, image.Height, TextureFormat.RGBA32, false);
+                texture.SetRgbaTopFirst(image.Data);
+                return Sprite.Create(texture, new Rect(0f, 0f, image.Width, image.Height), new Vector2(0.5f, 0.5f), 100f);
+            }
+            if (typeof(Font).IsAssignableFrom(type) && ext == ".ttf")
+                return new Font();
             return null;
         }
 

@@ -61,6 +61,18 @@ namespace UnityEngine
 
         public void SetPixels32(Color32[] colors) => Array.Copy(colors, Pixels, Math.Min(colors.Length, w * h));
 
+        /// <summary>Takes RGBA bytes with the top row first (as image files hold them), so row 0 ends up at the bottom.</summary>
+        internal void SetRgbaTopFirst(byte[] rgba)
+        {
+            Color32[] p = Pixels;
+            for (int y = 0; y < h; y++)
+            for (int x = 0; x < w; x++)
+            {
+                int i = ((h - 1 - y) * w + x) * 4;
+                p[y * w + x] = new Color32(rgba[i], rgba[i + 1], rgba[i + 2], rgba[i + 3]);
+            }
+        }
+
         /// <summary>The CPU buffer is the texture, so there is nothing to upload.</summary>
         public void Apply() { }
 
