@@ -107,7 +107,7 @@ namespace LucillesJourney.UI
             if (instance == this) instance = null;
         }
 
-        static void EnsureEventSystem()
+        internal static void EnsureEventSystem()
         {
             if (FindFirstObjectByType<EventSystem>() != null) return;
 

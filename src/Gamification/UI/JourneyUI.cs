@@ -6,7 +6,6 @@ using LucillesJourney.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -63,7 +62,9 @@ namespace LucillesJourney.Gamification.UI
         {
             Instance = this;
             DontDestroyOnLoad(gameObject);
-            EnsureEventSystem();
+            MobileControls.EnsureEventSystem();
+            // Kept with this object across scene loads.
+            FindFirstObjectByType<EventSystem>().transform.SetParent(transform, false);
 
             var canvasGo = new GameObject("JourneyCanvas", typeof(RectTransform));
             canvasGo.transform.SetParent(transform, false);
@@ -178,8 +179,9 @@ namespace LucillesJourney.Gamification.UI
 
         // ------------------------------------------------------------------ closing
 
-        /// <summary>Lets the top screen handle Back first; otherwise closes it if it may be
-        /// dismissed.</summary>
+        /// <summary>
+        /// Lets the top screen handle Back first; otherwise closes it if it may be dismissed.
+        /// </summary>
         public void Back()
         {
             var top = CurrentScreen;
@@ -236,8 +238,10 @@ namespace LucillesJourney.Gamification.UI
             return (T)screen;
         }
 
-        /// <summary>Puts the screen on top (moving it there if it is already open) and hides the
-        /// one it covers.</summary>
+        /// <summary>
+        /// Puts the screen on top (moving it there if it is already open) and hides the one it
+        /// covers.
+        /// </summary>
         private void Show(JourneyScreen screen)
         {
             if (CurrentScreen != null && CurrentScreen != screen) CurrentScreen.Root.SetActive(false);
@@ -276,17 +280,6 @@ namespace LucillesJourney.Gamification.UI
             // Cleared first, so repeated calls do nothing.
             pauseOwner = null;
             if (gm != null && gm.IsPaused) gm.SetPaused(false);
-        }
-
-        private void EnsureEventSystem()
-        {
-            if (FindFirstObjectByType<EventSystem>() != null) return;
-
-            var go = new GameObject("EventSystem",
-                typeof(EventSystem), typeof(InputSystemUIInputModule));
-            go.GetComponent<InputSystemUIInputModule>().AssignDefaultActions();
-            // Kept with this object across scene loads.
-            go.transform.SetParent(transform, false);
         }
 
         private void Bind(string name, Action performed, params string[] bindings)
