@@ -247,7 +247,9 @@ namespace LucillesJourney.Core
             go.layer = InteractableLayer;
             go.transform.position = position;
             go.AddComponent<BoxCollider2D>().isTrigger = true;
-            go.AddComponent<SpriteRenderer>();
+            // Sorts by its baseline, so the player passes in front of or behind it.
+            int order = WorldDepthSort.OrderForBaseline(position.y * PixelsPerUnit);
+            go.AddComponent<SpriteRenderer>().sortingOrder = order;
             go.AddComponent<Interactable>().Configure(objective.Id, objective.Prompt);
 
             if (objective.Kind == ObjectiveKind.Decision)
@@ -281,7 +283,7 @@ namespace LucillesJourney.Core
             // A decoration on the object that the saved state shows (e.g. the watered garden).
             GameObject decoration = new GameObject("Decoration");
             decoration.transform.SetParent(go.transform, false);
-            decoration.AddComponent<SpriteRenderer>();
+            decoration.AddComponent<SpriteRenderer>().sortingOrder = order;
             decoration.AddComponent<EnvironmentStateGate>().Configure(stateKey);
 
             go.SetActive(true);

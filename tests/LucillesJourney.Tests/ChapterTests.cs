@@ -69,13 +69,17 @@ namespace LucillesJourney.Tests
         public void AWallStopsThePlayerWhileTheCameraAndSortingOrderFollow()
         {
             using var game = InChapter();
-            int startOrder = Sprite("Player").sortingOrder;
-            game.Do("hold d 7", "hold w 1", "wait 1");
+            // Just below the row the player is drawn in front of its objects.
+            game.Do("hold w 0.8");
+            int objectOrder = Sprite("ch1_photo").sortingOrder;
+            Assert.True(Sprite("Player").sortingOrder > objectOrder);
+            game.Do("hold d 7", "hold w 2", "wait 1");
             // The right wall's inner face is at x = 16; the player's radius is 0.3.
             Assert.InRange(Player.position.x, 15.5f, 15.75f);
             // The view is 24 units wide, so the camera stops 12 units inside the room's edge.
             Assert.Equal(4f, Camera.main.transform.position.x, 2);
-            Assert.True(Sprite("Player").sortingOrder < startOrder);
+            // Above the row, behind them.
+            Assert.True(Sprite("Player").sortingOrder < objectOrder);
         }
 
         [Fact]
