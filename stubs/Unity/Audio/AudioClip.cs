@@ -1,5 +1,5 @@
-// Stand-in for Unity's AudioClip: sample data in memory, made by AudioClip.Create or read from a
-// PCM WAV file by Resources.Load. Nothing is ever sent to a sound device.
+// Stand-in for Unity's AudioClip: name, sample count, channels and rate, made by AudioClip.Create
+// or read from a PCM WAV file by Resources.Load. No samples are kept or sent to a sound device.
 using System;
 using System.IO;
 using System.Text;
@@ -8,15 +8,12 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        private float[] data;
-
         private AudioClip(string name, int lengthSamples, int channels, int frequency)
         {
             this.name = name;
             samples = lengthSamples;
             this.channels = channels;
             this.frequency = frequency;
-            data = new float[lengthSamples * channels];
         }
 
         public int samples { get; }
@@ -28,17 +25,12 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new AudioClip(name, lengthSamples, channels, frequency);
 
-        /// <summary>Copies interleaved samples in from offsetSamples on (as much as fits).</summary>
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            Array.Copy(data, 0, this.data, start, Math.Min(data.Length, this.data.Length - start));
-            return true;
-        }
+        /// <summary>Nothing plays the samples, so they are not kept.</summary>
+        public bool SetData(float[] data, int offsetSamples) => true;
 
         /// <summary>
-        /// Reads a RIFF/WAVE file: channels and rate from its "fmt " chunk, 8- or 16-bit PCM samples
-        /// from its "data" chunk. Null when the file is not a WAV.
+        /// Reads a RIFF/WAVE file: channels, rate and sample size from its "fmt " chunk, the sample
+        /// count from the size of its "data" chunk. Null when the file is not a WAV.
         /// </summary>
         internal static AudioClip LoadWav(string file)
         {
@@ -64,15 +56,7 @@ namespace UnityEngine
                 else if (id == "data")
                 {
                     int bytesPerSample = Math.Max(1, bits / 8);
-                    byte[] raw = reader.ReadBytes(size);
-                    var clip = new AudioClip(Path.GetFileNameWithoutExtension(file), raw.Length / bytesPerSample / channels, channels, frequency);
-                    for (int i = 0; i < clip.data.Length; i++)
-                    {
-                        clip.data[i] = bits == 8 ? (raw[i] - 128) / 128f
-                            : bits == 16 ? BitConverter.ToInt16(raw, i * 2) / 32768f
-                            : 0f;
-                    }
-                    return clip;
+                    return new AudioClip(Path.GetFileNameWithoutExtension(file), size / bytesPerSample / channels, channels, frequency);
                 }
                 reader.BaseStream.Position = next;
             }

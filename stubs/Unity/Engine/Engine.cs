@@ -473,7 +473,6 @@ namespace UnityEngine.StandIn
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             public object waitFor;
             public int frame;
-            public float waitUntil;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
@@ -510,8 +509,6 @@ namespace UnityEngine.StandIn
                 case null: return true;
                 case Coroutine c: return c.done;
                 case AsyncOperation op: return op.isDone;
-                case WaitForSeconds w: return Time.time >= s.waitUntil;
-                case WaitForSecondsRealtime r: return Time.unscaledTime >= s.waitUntil;
                 default: return true;
             }
         }
@@ -541,8 +538,6 @@ namespace UnityEngine.StandIn
                 if (y is IEnumerator nested) { s.stack.Push(nested); continue; }
                 s.waitFor = y;
                 s.frame = Time.frameCount;
-                if (y is WaitForSeconds w) s.waitUntil = Time.time + w.seconds;
-                else if (y is WaitForSecondsRealtime r) s.waitUntil = Time.unscaledTime + r.waitTime;
                 return;
             }
             Finish(s);
@@ -554,18 +549,6 @@ namespace UnityEngine
 {
     public class YieldInstruction { }
     public sealed class Coroutine : YieldInstruction { internal bool done; }
-    /// <summary>Waits in scaled time, so it stops while the game is paused.</summary>
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-    /// <summary>Waits in unscaled time, so it runs on while the game is paused.</summary>
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public float waitTime { get; set; }
-    }
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;

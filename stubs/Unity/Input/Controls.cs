@@ -7,7 +7,7 @@ namespace UnityEngine.InputSystem
 {
     /// <summary>
     /// A control of a device, found by name or by a path like "primaryTouch/position". Values are
-    /// floats underneath; derived controls (a stick's "up", the keyboard's "shift") are recomputed
+    /// floats underneath; derived controls (a d-pad's x and y, the keyboard's "shift") are recomputed
     /// after each commit and cannot be fed.
     /// </summary>
     public abstract class InputControl
@@ -135,25 +135,7 @@ namespace UnityEngine.InputSystem.Controls
     }
 
     /// <summary>A stick: x and y are fed; up/down/left/right follow them.</summary>
-    public class StickControl : Vector2Control
-    {
-        public ButtonControl up { get; }
-        public ButtonControl down { get; }
-        public ButtonControl left { get; }
-        public ButtonControl right { get; }
-
-        public StickControl()
-        {
-            up = Add("up", new ButtonControl());
-            up.DeriveFrom(() => Mathf.Max(0f, y.value));
-            down = Add("down", new ButtonControl());
-            down.DeriveFrom(() => Mathf.Max(0f, -y.value));
-            left = Add("left", new ButtonControl());
-            left.DeriveFrom(() => Mathf.Max(0f, -x.value));
-            right = Add("right", new ButtonControl());
-            right.DeriveFrom(() => Mathf.Max(0f, x.value));
-        }
-    }
+    public class StickControl : Vector2Control { }
 
     /// <summary>A d-pad: the four buttons are fed; x and y follow them.</summary>
     public class DpadControl : Vector2Control
@@ -182,26 +164,18 @@ namespace UnityEngine.InputSystem.Controls
         }
     }
 
-    public class TouchPhaseControl : InputControl<TouchPhase>
-    {
-        internal override TouchPhase Read(bool previousFrame) => (TouchPhase)(int)(previousFrame ? previous : value);
-    }
-
     /// <summary>One finger of a touchscreen.</summary>
     public class TouchControl : InputControl
     {
         public ButtonControl press { get; }
         public Vector2Control position { get; }
         public IntegerControl touchId { get; }
-        public TouchPhaseControl phase { get; }
 
         public TouchControl()
         {
             press = Add("press", new ButtonControl());
             position = Add("position", new Vector2Control());
             touchId = Add("touchId", new IntegerControl());
-            phase = Add("phase", new TouchPhaseControl());
-            phase.derived = true;
         }
     }
 }

@@ -16,8 +16,6 @@ namespace UnityEngine.InputSystem
         LeftShift, RightShift, Escape, LeftArrow, RightArrow, UpArrow, DownArrow, NumpadPlus, NumpadMinus,
     }
 
-    public enum TouchPhase { None, Began, Moved, Ended, Stationary }
-
     public class InputDevice : InputControl
     {
         private List<InputControl> allControls;
@@ -66,7 +64,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl shiftKey { get; }
         public KeyControl spaceKey => keys[Key.Space];
         public KeyControl enterKey => keys[Key.Enter];
-        public KeyControl escapeKey => keys[Key.Escape];
         public KeyControl leftShiftKey => keys[Key.LeftShift];
         public KeyControl rightShiftKey => keys[Key.RightShift];
         public KeyControl upArrowKey => keys[Key.UpArrow];
@@ -127,7 +124,6 @@ namespace UnityEngine.InputSystem
         public new static Mouse current => InputSystem.mouse ??= InputSystem.Add(new Mouse());
 
         public ButtonControl leftButton { get; }
-        public ButtonControl rightButton { get; }
         /// <summary>The wheel's movement this frame; back to zero on the next frame unless fed again.</summary>
         public Vector2Control scroll { get; }
 
@@ -135,7 +131,6 @@ namespace UnityEngine.InputSystem
         {
             Vector2Control positionControl = Add("position", new Vector2Control());
             leftButton = Add("leftButton", new ButtonControl());
-            rightButton = Add("rightButton", new ButtonControl());
             scroll = Add("scroll", new Vector2Control());
             scroll.x.resetEachFrame = scroll.y.resetEachFrame = true;
             SetPointerControls(positionControl, leftButton);
@@ -149,13 +144,10 @@ namespace UnityEngine.InputSystem
         public ButtonControl buttonSouth { get; }
         public ButtonControl buttonEast { get; }
         public ButtonControl buttonNorth { get; }
-        public ButtonControl buttonWest { get; }
         public ButtonControl startButton { get; }
-        public ButtonControl selectButton { get; }
         public ButtonControl leftShoulder { get; }
         public ButtonControl rightShoulder { get; }
         public StickControl leftStick { get; }
-        public StickControl rightStick { get; }
         public DpadControl dpad { get; }
 
         internal Gamepad()
@@ -163,13 +155,10 @@ namespace UnityEngine.InputSystem
             buttonSouth = Add("buttonSouth", new ButtonControl());
             buttonEast = Add("buttonEast", new ButtonControl());
             buttonNorth = Add("buttonNorth", new ButtonControl());
-            buttonWest = Add("buttonWest", new ButtonControl());
             startButton = Add("start", new ButtonControl());
-            selectButton = Add("select", new ButtonControl());
             leftShoulder = Add("leftShoulder", new ButtonControl());
             rightShoulder = Add("rightShoulder", new ButtonControl());
             leftStick = Add("leftStick", new StickControl());
-            rightStick = Add("rightStick", new StickControl());
             dpad = Add("dpad", new DpadControl());
         }
     }
@@ -222,17 +211,9 @@ namespace UnityEngine.InputSystem
 
         internal override void AfterCommit()
         {
-            foreach (TouchControl t in slots)
-            {
-                bool down = t.press.isPressed, wasDown = t.press.previous >= ButtonControl.PressPoint;
-                TouchPhase phase = down && !wasDown ? TouchPhase.Began
-                    : down ? (t.position.ReadValue() != t.position.Read(true) ? TouchPhase.Moved : TouchPhase.Stationary)
-                    : wasDown ? TouchPhase.Ended : TouchPhase.None;
-                t.phase.value = (int)phase;
-            }
             // A primary finger that was already up last frame is done; the next finger down takes over.
             if (primary != null && primary.press.previous < ButtonControl.PressPoint) primary = null;
-            if (primary == null) primary = slots.FirstOrDefault(t => t.phase.ReadValue() == TouchPhase.Began);
+            if (primary == null) primary = slots.FirstOrDefault(t => t.press.wasPressedThisFrame);
 
             if (primary != null)
             {
@@ -240,13 +221,8 @@ namespace UnityEngine.InputSystem
                 primaryTouch.position.y.value = primary.position.y.value;
                 primaryTouch.press.value = primary.press.value;
                 primaryTouch.touchId.value = primary.touchId.value;
-                primaryTouch.phase.value = primary.phase.value;
             }
-            else
-            {
-                primaryTouch.press.value = 0f;
-                primaryTouch.phase.value = (int)TouchPhase.None;
-            }
+            else primaryTouch.press.value = 0f;
             base.AfterCommit();
         }
     }

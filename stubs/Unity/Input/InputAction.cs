@@ -1,5 +1,5 @@
-// Stand-in for Unity's InputAction: bindings (plain paths and the 2DVector/Dpad composite),
-// Enable/Disable, started/performed/canceled, ReadValue. Enabled actions are run at the frame's
+// Stand-in for Unity's InputAction: bindings (plain paths and the 2DVector composite),
+// Enable/Disable, performed, ReadValue. Enabled actions are run at the frame's
 // input commit (InputSystem.Commit), before Update.
 using System;
 using System.Collections.Generic;
@@ -9,16 +9,14 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
 
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+    internal enum InputActionPhase { Disabled, Waiting, Started, Performed }
 
     /// <summary>
-    /// Button: started when actuated, performed when the actuation reaches the press point (0.5),
-    /// canceled back at zero; it reacts only to changes of its controls. Value: started and
-    /// performed when actuated (a control already held counts once enabled), performed again on
-    /// every change, canceled at zero; the most actuated control wins. PassThrough: performed on
-    /// every change of any control.
+    /// Button: performed when the actuation reaches the press point (0.5); it reacts only to
+    /// changes of its controls. Value: performed when actuated (a control already held counts once
+    /// enabled) and again on every change, back to waiting at zero; the most actuated control wins.
     /// </summary>
     public class InputAction : IDisposable
     {
@@ -31,11 +29,9 @@ namespace UnityEngine.InputSystem
         public string name { get; }
         public InputActionType type { get; }
         public bool enabled { get; private set; }
-        public InputActionPhase phase { get; private set; }
+        private InputActionPhase phase;
 
-        public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
-        public event Action<CallbackContext> canceled;
 
         /// <summary>The expected control type is not checked by the stand-in.</summary>
         public InputAction(string name = null, InputActionType type = default, string binding = null, string expectedControlType = null)
@@ -55,21 +51,11 @@ namespace UnityEngine.InputSystem
             InputSystem.enabledActions.Add(this);
         }
 
-        /// <summary>An action in progress is canceled.</summary>
         public void Disable()
         {
             if (!enabled) return;
             InputSystem.enabledActions.Remove(this);
-            enabled = false;
-            bool inProgress = phase == InputActionPhase.Started || phase == InputActionPhase.Performed;
-            value = null;
-            pressed = false;
-            if (inProgress)
-            {
-                phase = InputActionPhase.Canceled;
-                Fire(canceled, null);
-            }
-            phase = InputActionPhase.Disabled;
+            ResetInternal();
         }
 
         public void Dispose() => Disable();
@@ -98,18 +84,6 @@ namespace UnityEngine.InputSystem
         internal void Process()
         {
             List<Candidate> candidates = bindings.SelectMany(b => b.Candidates()).ToList();
-            if (type == InputActionType.PassThrough)
-            {
-                foreach (Candidate c in candidates.Where(c => c.changed))
-                {
-                    value = c.value;
-                    UpdatePress(c.magnitude);
-                    phase = InputActionPhase.Performed;
-                    Fire(performed, c.control);
-                    if (!enabled) return;
-                }
-                return;
-            }
             if (type == InputActionType.Button && !candidates.Any(c => c.changed)) return;
 
             Candidate top = default;
@@ -121,25 +95,18 @@ namespace UnityEngine.InputSystem
                 value = top.value;
                 bool justPressed = UpdatePress(top.magnitude);
                 bool wasWaiting = phase == InputActionPhase.Waiting;
-                if (wasWaiting)
-                {
-                    phase = InputActionPhase.Started;
-                    Fire(started, top.control);
-                    if (!enabled) return;
-                }
+                if (wasWaiting) phase = InputActionPhase.Started;
                 if (type == InputActionType.Button ? justPressed : wasWaiting || !Equals(old, value))
                 {
                     phase = InputActionPhase.Performed;
-                    Fire(performed, top.control);
+                    Fire(performed);
                 }
             }
             else if (phase != InputActionPhase.Waiting)
             {
                 value = null;
                 UpdatePress(0f);
-                phase = InputActionPhase.Canceled;
-                Fire(canceled, top.control);
-                if (enabled) phase = InputActionPhase.Waiting;
+                phase = InputActionPhase.Waiting;
             }
         }
 
@@ -155,10 +122,10 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        private void Fire(Action<CallbackContext> handlers, InputControl control)
+        private void Fire(Action<CallbackContext> handlers)
         {
             if (handlers == null) return;
-            var context = new CallbackContext(this, control, phase);
+            var context = new CallbackContext();
             foreach (Action<CallbackContext> handler in handlers.GetInvocationList())
             {
                 try { handler(context); }
@@ -168,7 +135,6 @@ namespace UnityEngine.InputSystem
 
         internal struct Candidate
         {
-            public InputControl control;
             public object value;
             public float magnitude;
             public bool changed;
@@ -192,51 +158,33 @@ namespace UnityEngine.InputSystem
                 if (!isComposite)
                 {
                     foreach (InputControl c in InputSystem.Resolve(path))
-                        yield return new Candidate { control = c, value = c.ReadObject(false), magnitude = c.Magnitude(false), changed = !Equals(c.ReadObject(false), c.ReadObject(true)) };
+                        yield return new Candidate { value = c.ReadObject(false), magnitude = c.Magnitude(false), changed = !Equals(c.ReadObject(false), c.ReadObject(true)) };
                     yield break;
                 }
-                InputControl top = null;
-                Vector2 now = Compose(false, ref top), before = Compose(true, ref top);
-                yield return new Candidate { control = top, value = now, magnitude = now.magnitude, changed = now != before };
+                Vector2 now = Compose(false), before = Compose(true);
+                yield return new Candidate { value = now, magnitude = now.magnitude, changed = now != before };
             }
 
             /// <summary>2DVector in its default mode, digital normalized: pressed parts give a unit vector.</summary>
-            private Vector2 Compose(bool previousFrame, ref InputControl top)
+            private Vector2 Compose(bool previousFrame)
             {
-                float topMagnitude = 0f;
-                float Part(string partName, ref InputControl strongest)
+                float Part(string partName)
                 {
                     float most = 0f;
                     foreach (var (part, partPath) in parts)
                     {
                         if (!string.Equals(part, partName, StringComparison.OrdinalIgnoreCase)) continue;
                         foreach (InputControl c in InputSystem.Resolve(partPath))
-                        {
-                            float m = c.Magnitude(previousFrame);
-                            most = Mathf.Max(most, m);
-                            if (!previousFrame && m > topMagnitude) { topMagnitude = m; strongest = c; }
-                        }
+                            most = Mathf.Max(most, c.Magnitude(previousFrame));
                     }
                     return most >= ButtonControl.PressPoint ? 1f : 0f;
                 }
-                var v = new Vector2(Part("Right", ref top) - Part("Left", ref top), Part("Up", ref top) - Part("Down", ref top));
+                var v = new Vector2(Part("Right") - Part("Left"), Part("Up") - Part("Down"));
                 return v.normalized;
             }
         }
 
-        public struct CallbackContext
-        {
-            internal CallbackContext(InputAction action, InputControl control, InputActionPhase phase)
-            {
-                this.action = action;
-                this.control = control;
-                this.phase = phase;
-            }
-
-            public InputAction action { get; }
-            public InputControl control { get; }
-            public InputActionPhase phase { get; }
-        }
+        public struct CallbackContext { }
     }
 
     /// <summary>Binding setup, as extension methods like Unity's.</summary>
@@ -248,10 +196,9 @@ namespace UnityEngine.InputSystem
             return new BindingSyntax();
         }
 
-        /// <summary>"2DVector" or its other name "Dpad".</summary>
         public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite)
         {
-            if (!string.Equals(composite, "2DVector", StringComparison.OrdinalIgnoreCase) && !string.Equals(composite, "Dpad", StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(composite, "2DVector", StringComparison.OrdinalIgnoreCase))
                 throw new InvalidOperationException($"No binding composite with name '{composite}' has been registered");
             var binding = new InputAction.Binding(composite, true);
             action.bindings.Add(binding);
@@ -276,8 +223,6 @@ namespace UnityEngine.InputSystem
 
     public struct InputActionProperty
     {
-        public InputActionProperty(InputAction action) { this.action = action; }
-
-        public InputAction action { get; }
+        public InputActionProperty(InputAction action) { }
     }
 }

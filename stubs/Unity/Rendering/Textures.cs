@@ -1,7 +1,6 @@
 // Stand-in for Unity's textures (Texture, Texture2D, RenderTexture), Graphics.Blit and
 // Unity.Collections.NativeArray: plain CPU pixel buffers of Color32, bottom row first as in Unity.
 using System;
-using System.Runtime.InteropServices;
 using Unity.Collections;
 
 namespace UnityEngine
@@ -93,12 +92,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A view on the pixels for Color32 (changes show in the texture), else a copy of their bytes.</summary>
-        public NativeArray<T> GetRawTextureData<T>() where T : struct
-        {
-            if (typeof(T) == typeof(Color32)) return new NativeArray<T>((T[])(object)Pixels);
-            return new NativeArray<T>(MemoryMarshal.Cast<Color32, T>(Pixels).ToArray());
-        }
+        /// <summary>A view on the Color32 pixels (changes show in the texture).</summary>
+        public NativeArray<T> GetRawTextureData<T>() where T : struct => new NativeArray<T>((T[])(object)Pixels);
     }
 
     public class RenderTexture : Texture
@@ -162,13 +157,12 @@ namespace UnityEngine.Rendering
 
 namespace Unity.Collections
 {
-    /// <summary>A plain managed array in the stand-in; Dispose only drops it.</summary>
-    public struct NativeArray<T> : IDisposable where T : struct
+    /// <summary>A plain managed array in the stand-in.</summary>
+    public struct NativeArray<T> where T : struct
     {
         private T[] items;
         internal NativeArray(T[] array) { items = array; }
 
         public T this[int index] { get => items[index]; set => items[index] = value; }
-        public void Dispose() { items = null; }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's InputSystemUIInputModule (UnityEngine.InputSystem.UI) and the on-screen
 // controls (UnityEngine.InputSystem.OnScreen). The module reads the devices in its Update: the mouse
 // and every touch become pointers (enter/exit, down/up/click, drag over the topmost UI graphic);
-// arrows, WASD, d-pad and left stick move the selection; Enter/Space/South submit; Escape/East cancel.
+// arrows, WASD, d-pad and left stick move the selection; Enter/Space/South submit.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem.Controls;
@@ -58,7 +58,6 @@ namespace UnityEngine.EventSystems
         {
             down = true;
             data.delta = Vector2.zero;
-            data.pressPosition = data.position;
             data.eligibleForClick = true;
             data.dragging = false;
             // Pressing something that is not the selection clears it; a Selectable then selects itself.
@@ -75,7 +74,6 @@ namespace UnityEngine.EventSystems
             if (data.pointerDrag == null || data.delta == Vector2.zero) return;
             if (!data.dragging)
             {
-                ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
                 data.dragging = true;
                 if (data.pointerPress != data.pointerDrag)
                 {
@@ -94,7 +92,6 @@ namespace UnityEngine.EventSystems
             ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
             if (data.eligibleForClick && data.pointerPress != null && data.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit))
                 ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
-            if (data.pointerDrag != null && data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
             data.pointerPress = data.pointerDrag = null;
             data.eligibleForClick = data.dragging = false;
         }
@@ -189,9 +186,7 @@ namespace UnityEngine.InputSystem.UI
 
             GameObject selected = es.currentSelectedGameObject;
             bool submit = keyboard.enterKey.wasPressedThisFrame || keyboard.spaceKey.wasPressedThisFrame || (gamepad != null && gamepad.buttonSouth.wasPressedThisFrame);
-            bool cancel = keyboard.escapeKey.wasPressedThisFrame || (gamepad != null && gamepad.buttonEast.wasPressedThisFrame);
             if (submit && selected != null) ExecuteEvents.Execute(selected, new BaseEventData(es), ExecuteEvents.submitHandler);
-            if (cancel && selected != null) ExecuteEvents.Execute(selected, new BaseEventData(es), ExecuteEvents.cancelHandler);
         }
 
         private static float Key(ButtonControl key) => key.isPressed ? 1f : 0f;

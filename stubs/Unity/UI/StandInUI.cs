@@ -21,20 +21,15 @@ namespace UnityEngine.EventSystems
             });
         }
 
-        /// <summary>
-        /// Pointer enter, down, up, click and exit at the control's centre. True when the control was
-        /// active, interactable and not behind a group that blocks no raycasts.
-        /// </summary>
-        public static bool Click(Selectable s)
+        /// <summary>Pointer enter, down, up, click and exit at the control's centre.</summary>
+        public static void Click(Selectable s)
         {
-            if (s == null || !s.isActiveAndEnabled) return false;
-            bool takes = s.IsInteractable() && CanvasGroup.All(s.transform, g => g.blocksRaycasts);
+            if (s == null || !s.isActiveAndEnabled) return;
             Vector2 centre = ((RectTransform)s.transform).ScreenRect.center;
             var pointer = new UIPointer(EventSystem.current, -1);
             pointer.Step(centre, s.gameObject, true, true, true);
             pointer.Step(centre, s.gameObject, false, false, true);
             pointer.Hover(null);
-            return takes;
         }
 
         /// <summary>Pointer down on the slider's handle, a move to the value's place, pointer up.</summary>
