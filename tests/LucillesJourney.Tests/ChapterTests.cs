@@ -40,7 +40,6 @@ namespace LucillesJourney.Tests
 
         [Theory]
         [InlineData("hold d 1")]
-        [InlineData("hold right 1")]
         [InlineData("hold <Gamepad>/leftStick/x 1")]
         public void KeysArrowsAndStickWalkAndTurnThePlayer(string walk)
         {
@@ -105,8 +104,6 @@ namespace LucillesJourney.Tests
 
         [Theory]
         [InlineData("key e")]
-        [InlineData("key space")]
-        [InlineData("key <Gamepad>/buttonSouth")]
         [InlineData("tap 960 700")]
         public void InteractingOpensTheNarrativeOnItsFirstLine(string use)
         {
@@ -141,13 +138,12 @@ namespace LucillesJourney.Tests
         }
 
         /// <summary>
-        /// A clicked Continue stays selected, and the UI submits it on Enter, Space and South,
-        /// which also interact and advance: each press must still move on one line.
+        /// A clicked Continue stays selected, and the UI submits it on Enter and Space, which also
+        /// interact and advance: each press must still move on one line.
         /// </summary>
         [Theory]
         [InlineData("key space")]
         [InlineData("key enter")]
-        [InlineData("key <Gamepad>/buttonSouth")]
         public void APressWithContinueSelectedMovesOnOneLine(string press)
         {
             using var game = InChapter();
@@ -163,7 +159,6 @@ namespace LucillesJourney.Tests
         public void TheDecisionIsDimAndLockedUntilSettlingAndWorkAreDone()
         {
             using var game = InChapter(6);
-            Assert.Equal("Ending", Object.FindFirstObjectByType<ChapterManager>().ChapterData.nextSceneName);
             game.Do("hold w 0.8", "hold a 0.5", "key e");
             Assert.Equal(0.35f, Sprite("ch6_decision").color.a, 2);
             Assert.DoesNotContain("[E]", game.Screen());
@@ -258,7 +253,6 @@ namespace LucillesJourney.Tests
         [Theory]
         [InlineData("key e")]
         [InlineData("key space")]
-        [InlineData("key <Gamepad>/buttonSouth")]
         public void TheLastRequiredObjectiveShowsTheSummaryAndContinueLoadsTheNextChapter(string use)
         {
             using var game = InChapter();

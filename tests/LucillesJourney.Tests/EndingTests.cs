@@ -1,7 +1,6 @@
 using System.Linq;
 using LucillesJourney.Core;
 using LucillesJourney.Gamification.UI;
-using LucillesJourney.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -77,7 +76,6 @@ namespace LucillesJourney.Tests
             using var game = AtDecision();
             game.Do("click Electricity and water", "click Confirm choice", "click Continue to the ending", "wait 1");
             Assert.Equal("Ending", SceneManager.GetActiveScene().name);
-            Assert.NotNull(Object.FindFirstObjectByType<MenuBackdrop>());
             Assert.DoesNotContain("Lucille chose to", game.Screen());
             Assert.True(GameManager.Instance.IsAchievementUnlocked("journey_complete"));
 

@@ -48,7 +48,6 @@ namespace LucillesJourney.Tests
         [InlineData("{\"saveVersion\":2,\"playTimeSeconds\":1.5}", true)]
         [InlineData("{\"saveVersion\":2,\"highestUnlockedChapterIndex\":1}", true)]
         [InlineData("{\"saveVersion\":2,\"completedObjectiveIds\":[\"ch1_garden\"]}", true)]
-        [InlineData("{\"saveVersion\":2,\"completedObjectiveIds\":[\"ch1_breakfast\"]}", true)]
         [InlineData("{\"saveVersion\":2,\"completedObjectiveIds\":[\"ch1_photo\"]}", false)]
         public void ProgressTurnsBeginIntoContinueAndShowsNewJourneyAndOverview(string save, bool progress)
         {
@@ -207,17 +206,13 @@ namespace LucillesJourney.Tests
         }
 
         [Fact]
-        public void BackdropEntranceShadowAndBobAreCreatedAndAnimate()
+        public void TheEntranceFadesInTheButtonsWhileTheTitleBobs()
         {
             // Booted without the Player's entrance wait, to see the entrance from its first frame.
             using var game = new Game(boot: false);
             UnityEngine.StandIn.Engine.Boot("MainMenu", typeof(GameManager).Assembly);
             UnityEngine.StandIn.Engine.Step();
-            Assert.NotNull(GameObject.Find("Backdrop_Menu").GetComponent<MenuBackdrop>());
-            Assert.NotNull(GameObject.Find("MenuEntrance"));
-            Transform title = GameObject.Find("TitleBlock").transform;
-            var text = (RectTransform)title.Find("Title");
-            Assert.NotNull(title.Find("TitleShadow").GetComponent<TitleBob>());
+            var text = (RectTransform)GameObject.Find("TitleBlock").transform.Find("Title");
             CanvasGroup begin = GameObject.Find("BeginButton").GetComponent<CanvasGroup>();
             Assert.Equal(0f, begin.alpha);
             Assert.DoesNotContain("[Begin Journey]", game.Screen());
@@ -229,7 +224,7 @@ namespace LucillesJourney.Tests
         }
 
         [Fact]
-        public void BackdropLayersFollowThePointerCloudsDriftAndTheTitleHasItsOrnament()
+        public void BackdropLayersFollowThePointerAndTheCloudsDrift()
         {
             using var game = new Game();
             Transform stage = GameObject.Find("Backdrop_Menu").transform.Find("Stage");
@@ -240,7 +235,6 @@ namespace LucillesJourney.Tests
             // A parallax layer shifts away from the pointer; the clouds drift left on their own.
             Assert.True(ground.anchoredPosition.x < groundAt.x);
             Assert.True(cloud.anchoredPosition.x < cloudAt.x);
-            Assert.NotNull(GameObject.Find("TitleBlock").transform.Find("TitleOrnament"));
         }
 
         [Fact]

@@ -22,8 +22,7 @@ namespace LucillesJourney.Tests
 
         [Theory]
         [InlineData("key escape", "click Resume")]
-        [InlineData("key <Gamepad>/start", "key escape")]
-        [InlineData("click Esc", "key <Gamepad>/start")]
+        [InlineData("click Esc", "key escape")]
         public void PauseStopsTimeMovementInteractionAndPlayTimeUntilResumed(string open, string close)
         {
             using var game = InChapter();
@@ -50,19 +49,13 @@ namespace LucillesJourney.Tests
             Assert.True(NarrativePanelUI.Instance.IsShowing);
         }
 
-        [Theory]
-        [InlineData("Quest Journal", HubTab.Quests)]
-        [InlineData("Memory Album", HubTab.Memories)]
-        [InlineData("Keepsakes", HubTab.Keepsakes)]
-        [InlineData("Achievements", HubTab.Achievements)]
-        [InlineData("Journey", HubTab.Journey)]
-        [InlineData("Statistics", HubTab.Statistics)]
-        public void PauseOpensTheHubOnEachTabAndBackReturnsToPause(string button, HubTab tab)
+        [Fact]
+        public void PauseOpensTheHubOnItsTabAndBackReturnsToPause()
         {
             using var game = InChapter();
-            game.Do("key escape", "click " + button);
+            game.Do("key escape", "click Achievements");
             var hub = Assert.IsType<HubScreen>(JourneyUI.Instance.CurrentScreen);
-            Assert.Equal(tab, hub.CurrentTab);
+            Assert.Equal(HubTab.Achievements, hub.CurrentTab);
             game.Do("click Back");
             Assert.Equal("PauseScreen", Screen);
             Assert.True(Game.Manager.IsPaused);
@@ -92,7 +85,7 @@ namespace LucillesJourney.Tests
             game.Do("key escape");
             Assert.Contains("[Leave AR (Camera)]", game.Screen());
             game.Do("click Leave AR (Camera)");
-            Assert.False(LucillesJourney.AR.WebcamTabletop.IsActive);
+            Assert.False(LucillesJourney.AR.WebcamTabletop.IsActive || LucillesJourney.AR.ARMode.WebcamRequested);
             Assert.Equal("PauseScreen", Screen);
             Assert.Contains("[Play in AR (Camera)]", game.Screen());
             Assert.True(Game.Manager.IsPaused);

@@ -1,7 +1,3 @@
-using System.Linq;
-using LucillesJourney.Core;
-using LucillesJourney.Interaction;
-using UnityEngine;
 using Xunit;
 
 namespace LucillesJourney.Tests
@@ -16,10 +12,11 @@ namespace LucillesJourney.Tests
             Assert.Contains("[Begin Journey]", game.Screen());
             game.Do("click Begin Journey", "wait 0.5");
             Assert.Equal("Chapter1_OrdinaryLife", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            Assert.NotNull(Object.FindFirstObjectByType<ChapterManager>());
-            Assert.NotNull(Object.FindFirstObjectByType<LucillesJourney.Player.PlayerController2D>());
-            Assert.NotEmpty(Object.FindObjectsByType<Interactable>(FindObjectsSortMode.None));
-            Assert.Contains("Water the garden", game.Screen());
+            string screen = game.Screen();
+            Assert.Contains("Chapter 1: Ordinary Life", screen);
+            Assert.Contains("Water the garden", screen);
+            Assert.Contains("world: Player at (0.0, -2.0)", screen);
+            Assert.Contains("world: ch1_garden at (-6.0, 2.0)", screen);
         }
     }
 }

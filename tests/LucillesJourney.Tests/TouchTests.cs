@@ -72,18 +72,18 @@ namespace LucillesJourney.Tests
         }
 
         [Theory]
-        [InlineData(RuntimePlatform.Android, false, false)]
-        [InlineData(RuntimePlatform.LinuxPlayer, true, false)]
-        [InlineData(RuntimePlatform.LinuxEditor, true, false)]
-        [InlineData(RuntimePlatform.LinuxEditor, true, true)]
-        public void ControlsAreBuiltOnlyInChaptersOnMobileOrWhenTheEditorPrefAsks(RuntimePlatform platform, bool inChapter, bool pref)
+        [InlineData(RuntimePlatform.Android, false, false, false)]
+        [InlineData(RuntimePlatform.LinuxEditor, true, false, false)]
+        [InlineData(RuntimePlatform.LinuxPlayer, true, true, false)]
+        [InlineData(RuntimePlatform.LinuxEditor, true, true, true)]
+        public void ControlsAreBuiltOnlyInChaptersOnMobileOrWhenTheEditorPrefAsks(RuntimePlatform platform, bool inChapter, bool pref, bool built)
         {
             using var game = new Game(platform: platform, boot: false);
             if (pref) PlayerPrefs.SetInt("lj_touch_controls", 1);
             game.Host.Boot();
             game.Do("wait 3");
             if (inChapter) game.Do("click Begin Journey", "wait 3");
-            Assert.Equal(pref, Object.FindFirstObjectByType<MobileControls>() != null);
+            Assert.Equal(built, Object.FindFirstObjectByType<MobileControls>() != null);
         }
     }
 }

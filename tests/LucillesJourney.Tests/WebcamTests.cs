@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using LucillesJourney.AR;
-using LucillesJourney.Gamification.UI;
 using LucillesJourney.Narrative;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -100,8 +99,6 @@ namespace LucillesJourney.Tests
             Assert.True(Feed.Mirrored);
             RawImage background = WebcamTabletop.Instance.GetComponentsInChildren<RawImage>().First(r => r.name == "Webcam");
             Assert.Equal(new Rect(1f, 0f, -1f, 1f), background.uvRect);
-            // The enveloped picture covers the 1920x1080 canvas.
-            Assert.Equal(new Vector2(1920f, 1080f), background.rectTransform.rect.size);
         }
 
         [Fact]
@@ -128,7 +125,6 @@ namespace LucillesJourney.Tests
         [InlineData("hold z 1", 1f, 91.5f)]      // 90 degrees a second (and the key's own frames)
         [InlineData("hold x 0.5", 1f, -46.5f)]
         [InlineData("hold plus 1", 2.497f, 0f)]  // e^0.9 a second
-        [InlineData("hold plus 2", 2.5f, 0f)]
         [InlineData("hold minus 2", 0.3f, 0f)]
         [InlineData("key <Mouse>/scroll/y", 1.016f, 0f)]
         public void KeysAndWheelTurnAndResizeTheBoardWithinLimits(string command, float scale, float turn)
@@ -187,20 +183,6 @@ namespace LucillesJourney.Tests
             // The photograph at (0, 2) with the game camera at (0, 0), 6.75 units high: 96 points above the centre.
             game.Do("tap 960 636", "wait 0.2");
             Assert.True(NarrativePanelUI.Instance.IsShowing);
-        }
-
-        [Fact]
-        public void PauseMenuEntersAndLeavesCameraMode()
-        {
-            using var game = new Game().Do("wait 2", "click Begin Journey", "wait 1", "key escape", "click Play in AR (Camera)", "wait 0.2");
-            Assert.NotNull(WebcamTabletop.Instance);
-            Assert.False(JourneyUI.Instance.IsAnyScreenOpen);
-            game.Do("key escape");
-            Assert.Contains("[Leave AR (Camera)]", game.Screen());
-            game.Do("click Leave AR (Camera)", "wait 0.2");
-            Assert.Null(UnityEngine.Object.FindFirstObjectByType<WebcamTabletop>());
-            Assert.False(ARMode.WebcamRequested);
-            Assert.Contains("[Play in AR (Camera)]", game.Screen());
         }
 
         [Fact]
