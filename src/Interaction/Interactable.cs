@@ -40,6 +40,8 @@ namespace LucillesJourney.Interaction
             promptText = prompt;
             oneTimeOnly = isOneTimeOnly;
             startsEnabled = isStartsEnabled;
+            // Awake may already have copied startsEnabled (component added to an active object).
+            enabledForInteraction = isStartsEnabled;
         }
 
         public event Action<Interactable> Interacted;
@@ -63,7 +65,7 @@ namespace LucillesJourney.Interaction
 
         private void Awake()
         {
-            // startsEnabled is only read here; later changes go through SetInteractionEnabled.
+            // startsEnabled is read here and by Configure; later changes go through SetInteractionEnabled.
             enabledForInteraction = startsEnabled;
 
             if (string.IsNullOrWhiteSpace(interactionId))

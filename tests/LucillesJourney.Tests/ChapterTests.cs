@@ -102,6 +102,17 @@ namespace LucillesJourney.Tests
             Assert.DoesNotContain("[E]", game.Screen());
         }
 
+        [Fact]
+        public void AnObjectConfiguredDisabledAfterItsAwakeShowsNoPromptAndDoesNotOpen()
+        {
+            using var game = InChapter();
+            GameObject.Find("ch1_photo").GetComponent<Interactable>().Configure("ch1_photo", "Look at Photograph", true, false);
+            game.Do("hold w 0.8");
+            Assert.DoesNotContain("[E]", game.Screen());
+            game.Do("key e");
+            Assert.False(NarrativePanelUI.Instance.IsShowing);
+        }
+
         [Theory]
         [InlineData("key e")]
         [InlineData("tap 960 700")]
