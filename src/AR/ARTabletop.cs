@@ -99,6 +99,13 @@ namespace LucillesJourney.AR
                 Destroy(texture);
             }
 
+            // The board lives outside this object, with the two materials made for it.
+            if (root != null)
+            {
+                foreach (MeshRenderer quad in root.GetComponentsInChildren<MeshRenderer>(true)) Destroy(quad.sharedMaterial);
+                Destroy(root.gameObject);
+            }
+
             // Only undoes a pause this component set itself.
             ReleasePause();
         }

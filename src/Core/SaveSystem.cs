@@ -101,7 +101,7 @@ namespace LucillesJourney.Core
             if (quarantineOnFailure)
             {
                 // Keep the unreadable file for diagnosis instead of letting it be overwritten.
-                try { File.Move(path, path + ".corrupt"); } catch (System.Exception) { }
+                try { File.Move(path, path + ".corrupt", overwrite: true); } catch (System.Exception) { }
             }
 
             return null;

@@ -319,9 +319,9 @@ namespace LucillesJourney.UI
         void Awake()
         {
             label = GetComponent<TMP_Text>();
-            // The base is read once. A later direct change to fontSize is overwritten by the next
-            // scale event, so such edits should go through Rebase.
-            baseFontSize = label.fontSize;
+            // The base is read once, unless Rebase set it first. A later direct change to fontSize
+            // is overwritten by the next scale event, so such edits should go through Rebase.
+            if (baseFontSize <= 0) baseFontSize = label.fontSize;
         }
 
         void OnEnable()

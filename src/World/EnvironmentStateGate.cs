@@ -79,7 +79,7 @@ namespace LucillesJourney.World
         {
             get
             {
-                Renderer r = GetComponent<Renderer>();
+                Renderer r = GetComponentInChildren<Renderer>(true);
                 return r != null && r.enabled;
             }
         }

@@ -468,6 +468,9 @@ namespace LucillesJourney.Gamification.UI
             Size(root.gameObject, flexWidth: 1, flexHeight: 1);
 
             var viewport = Rect(root, "Viewport");
+            // The scroll rect resizes the viewport while the scrollbar shows (see
+            // verticalScrollbarVisibility); a top-left pivot keeps that shrink on the right side.
+            viewport.pivot = new Vector2(0, 1);
             Stretch(viewport);
             // The scrollbar is 24 wide, so this leaves a 6-unit gap beside it.
             viewport.offsetMax = new Vector2(-30, 0); // make room for the scrollbar
@@ -507,6 +510,7 @@ namespace LucillesJourney.Gamification.UI
             scroll.scrollSensitivity = 40;
             scroll.verticalScrollbar = bar2;
             scroll.verticalScrollbarVisibility = ScrollRect.ScrollbarVisibility.AutoHideAndExpandViewport;
+            scroll.verticalScrollbarSpacing = 6;
 
             // Auto-scroll to whichever focusable element is currently selected, so a gamepad D-pad
             // or keyboard arrow-key navigation keeps highlighted options in view.

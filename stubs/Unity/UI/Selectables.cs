@@ -307,6 +307,7 @@ namespace UnityEngine.UI
         public float scrollSensitivity { get; set; } = 1f;
         public Scrollbar verticalScrollbar { get; set; }
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
+        public float verticalScrollbarSpacing { get; set; }
 
         public float verticalNormalizedPosition
         {
