@@ -102,7 +102,8 @@ namespace LucillesJourney.AR
             // The board lives outside this object, with the two materials made for it.
             if (root != null)
             {
-                foreach (MeshRenderer quad in root.GetComponentsInChildren<MeshRenderer>(true)) Destroy(quad.sharedMaterial);
+                foreach (MeshRenderer quad in root.GetComponentsInChildren<MeshRenderer>(true))
+                    Destroy(quad.sharedMaterial);
                 Destroy(root.gameObject);
             }
 
