@@ -12,7 +12,7 @@ namespace LucillesJourney.Interaction
     /// when the player picks one it shows that consequence before finishing.
     ///
     /// Pattern for any decision point:
-    ///   1. Put Interactable + ChoiceInteractable on a PolishedPrefab
+    ///   1. Put Interactable + ChoiceInteractable on a GameObject
     ///   2. Give the ChoiceInteractable N options
     /// Each chosen option is saved as the final choice (id and label), and the
     /// interaction's objective completes once its consequence has played.

@@ -34,14 +34,14 @@ namespace LucillesJourney.Interaction
         /// Lets the chapter builder wire up an object without touching the inspector.
         /// </summary>
         public void Configure(string id, string prompt, bool isOneTimeOnly = true,
-            bool isStartsEnabled = true)
+            bool enabledAtStart = true)
         {
             interactionId = id;
             promptText = prompt;
             oneTimeOnly = isOneTimeOnly;
-            startsEnabled = isStartsEnabled;
+            startsEnabled = enabledAtStart;
             // Awake may already have copied startsEnabled (component added to an active object).
-            enabledForInteraction = isStartsEnabled;
+            enabledForInteraction = enabledAtStart;
         }
 
         public event Action<Interactable> Interacted;

@@ -68,8 +68,7 @@ namespace LucillesJourney.Interaction
 
             // An objective that is already complete stays unlocked even if its requirements are
             // unmet, e.g. when resuming a save.
-            bool shouldBeLocked = !ready && !GameManager.Instance.IsObjectiveComplete(info.Id);
-            locked = shouldBeLocked;
+            locked = !ready && !GameManager.Instance.IsObjectiveComplete(info.Id);
 
             interactable.SetInteractionEnabled(!locked);
 

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace LucillesJourney.UI
 {
     // Serializable anchor data for the menu and ending backdrops, given in

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using LucillesJourney.Core;
-using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace LucillesJourney.UI
@@ -181,18 +179,18 @@ namespace LucillesJourney.UI
             groundLayer = AddLayer("menu_ground", 12f);
             if (groundLayer != null)
             {
-                Sprite glow2 = Load("menu_window_glow");
-                if (glow2 != null)
+                Sprite windowGlowSprite = Load("menu_window_glow");
+                if (windowGlowSprite != null)
                 {
-                    windowGlow = AddImage(groundLayer, "WindowGlow", glow2, new Vector2(0.5f, 0.5f));
+                    windowGlow = AddImage(groundLayer, "WindowGlow", windowGlowSprite, new Vector2(0.5f, 0.5f));
                     windowGlow.rectTransform.anchoredPosition = Vector2.zero;
                 }
 
                 BuildFireflies();
 
-                GameObject sr = new GameObject("Smoke", typeof(RectTransform));
-                sr.transform.SetParent(groundLayer, false);
-                smokeRoot = (RectTransform)sr.transform;
+                GameObject smokeGo = new GameObject("Smoke", typeof(RectTransform));
+                smokeGo.transform.SetParent(groundLayer, false);
+                smokeRoot = (RectTransform)smokeGo.transform;
                 smokeRoot.anchorMin = smokeRoot.anchorMax = new Vector2(0.5f, 0.5f);
             }
 
@@ -506,9 +504,8 @@ namespace LucillesJourney.UI
             // Walking backwards lets RemoveAt drop entries without skipping the next one.
             for (int i = smoke.Count - 1; i >= 0; i--)
             {
-                // This born is the puff's spawn time and shadows the field.
-                var (img, born) = smoke[i];
-                float age = t - born;
+                var (img, spawnTime) = smoke[i];
+                float age = t - spawnTime;
                 // A puff destroyed elsewhere is dropped from the list too.
                 if (age > 7f || img == null)
                 {
@@ -537,14 +534,14 @@ namespace LucillesJourney.UI
         {
             // Seconds since Build, so the sun and bird are timed from when the backdrop appeared.
             // The walk, clouds and dust run on absolute time.
-            float a = t - born;
+            float elapsed = t - born;
 
             // The sun sets over 40 s.
             if (sunRect != null)
             {
                 // SmoothStep eases in and out, reaching halfway at 20 s. Reduced motion shows the
                 // sun at its end position.
-                float p = Reduced ? 1f : Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(a / 40f));
+                float p = Reduced ? 1f : Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(elapsed / 40f));
                 sunRect.anchoredPosition = Vector2.Lerp(sunStart, sunEnd, p);
             }
             if (sunGlow != null)
@@ -562,10 +559,10 @@ namespace LucillesJourney.UI
             {
                 float period = 16f, travel = 11f;
                 // The bird first shows at 4 s, crosses for 11 s, hides for 5 s, and repeats every
-                // 16 s. At a = 25, into = 21 % 16 = 5, so p = 5/11. The a >= birdStart test covers
+                // 16 s. At elapsed = 25, into = 21 % 16 = 5, so p = 5/11. The elapsed >= birdStart test covers
                 // the negative remainder before the first flight.
-                float into = (a - birdStart) % period;
-                bool flying = !Reduced && a >= birdStart && into >= 0f && into <= travel;
+                float into = (elapsed - birdStart) % period;
+                bool flying = !Reduced && elapsed >= birdStart && into >= 0f && into <= travel;
                 bird.enabled = flying;
                 if (flying)
                 {
@@ -575,7 +572,7 @@ namespace LucillesJourney.UI
                     float y = Mathf.Lerp(birdPath.y0, birdPath.y1, p) + Mathf.Sin(p * 14f) * 2f;
                     // The bird's parent is the sky layer, so its path is read in that layer's art
                     // space.
-                    RectTransform skyRt = (bird.transform.parent as RectTransform);
+                    RectTransform skyRt = bird.transform.parent as RectTransform;
                     bird.rectTransform.anchoredPosition = InLayer(skyRt, Mathf.Round(x), Mathf.Round(y));
                     // Two-frame flap at ~6 fps, so the wings read as beating.
                     bird.sprite = birdFrames[Mathf.FloorToInt(t * 6f) % 2];

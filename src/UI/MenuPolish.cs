@@ -25,14 +25,14 @@ namespace LucillesJourney.UI
         void Update()
         {
             // `Time.unscaledTime` so the bob keeps running while the game is paused.
-            float phase = SettingsManager.ReducedMotion
+            float offset = SettingsManager.ReducedMotion
                 ? 0f
                 : Mathf.Round(Mathf.Sin(Time.unscaledTime * 0.9f) * 3f) * 2f;
 
             // The rounded sine gives a whole number from -3 to 3, which is doubled into even
             // offsets from -6 to 6. For example, sin 0.5 gives round(1.5) = 2, so the offset is 4.
             // One full cycle takes about 7s.
-            rt.anchoredPosition = basePosition + new Vector2(0f, phase);
+            rt.anchoredPosition = basePosition + new Vector2(0f, offset);
         }
     }
 

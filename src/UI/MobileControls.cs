@@ -302,7 +302,7 @@ namespace LucillesJourney.UI
 
         /// <summary>Opens the pause menu.</summary>
         public void Open()
-        { LucillesJourney.Gamification.UI.JourneyUI.Instance?.OpenPause(); }
+        { JourneyUI.Instance?.OpenPause(); }
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ namespace LucillesJourney.World
             controller = GetComponent<PlayerController2D>();
             body = GetComponent<Rigidbody2D>();
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Directions.Length; i++)
             {
                 idle[i] = new[] { Resources.Load<Sprite>("World/lucille_" + Directions[i] + "_idle") };
                 walk[i] = new Sprite[4];
