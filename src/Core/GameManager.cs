@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LucillesJourney.Gamification;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -122,7 +123,7 @@ namespace LucillesJourney.Core
             {
                 // Evaluate before closing the batch so persisted achievements land
                 // in the same write as the objectives that earned them.
-                if (batchDepth == 1) LucillesJourney.Gamification.AchievementService.Evaluate();
+                if (batchDepth == 1) AchievementService.Evaluate();
                 batchDepth--;
                 if (batchDepth == 0)
                 {
@@ -157,9 +158,9 @@ namespace LucillesJourney.Core
                 // A composite step may be the one a journal milestone waits on: completing
                 // the final step closes the composite in the same batch, so the chapter
                 // advances on a composite-only criterion without any special case.
-                if (LucillesJourney.Gamification.JourneyCatalog.TryGetObjective(objectiveId, out LucillesJourney.Gamification.ObjectiveInfo step)
+                if (JourneyCatalog.TryGetObjective(objectiveId, out ObjectiveInfo step)
                     && !string.IsNullOrEmpty(step.ParentId)
-                    && LucillesJourney.Gamification.JourneyCatalog.TryGetObjective(step.ParentId, out LucillesJourney.Gamification.ObjectiveInfo composite)
+                    && JourneyCatalog.TryGetObjective(step.ParentId, out ObjectiveInfo composite)
                     && composite.StepIds.All(IsObjectiveComplete))
                 {
                     // Runs nested in this batch, and the composite can in turn close its own

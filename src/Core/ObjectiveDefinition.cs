@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 namespace LucillesJourney.Core
 {
@@ -9,14 +10,14 @@ namespace LucillesJourney.Core
     [Serializable]
     public class ObjectiveDefinition
     {
-        [UnityEngine.TooltipAttribute("Must match the interactionId on the Interactable/NarrativeInteractable that completes this objective.")]
+        [Tooltip("Must match the interactionId on the Interactable/NarrativeInteractable that completes this objective.")]
         public string objectiveId = "";
-        [UnityEngine.TooltipAttribute("Shown to the player in the HUD objective list, e.g. 'Water the garden'.")]
+        [Tooltip("Shown to the player in the HUD objective list, e.g. 'Water the garden'.")]
         public string description = "";
-        [UnityEngine.TooltipAttribute("If true this objective also counts as a discoverable memory fragment.")]
+        [Tooltip("If true this objective also counts as a discoverable memory fragment.")]
         public bool isMemoryFragment;
 
-        [UnityEngine.TooltipAttribute("Optional objectives (memories, keepsakes) never block chapter progression.")]
+        [Tooltip("Optional objectives (memories, keepsakes) never block chapter progression.")]
         public bool isOptional;
     }
 }

@@ -109,13 +109,13 @@ namespace LucillesJourney.Core
 
         public static void SaveProgress(GameProgressData data)
         {
-            // Write to a temp file and promote it atomically. A crash or power loss mid-write
-            // previously destroyed the only save; now the worst case is the last valid copy.
+            // Write to a temp file and promote it atomically, so a crash or power loss mid-write
+            // leaves the last valid copy instead of destroying the only save.
             try
             {
                 // Stamping version 2 before writing means Sanitize's migration never reruns on
                 // files saved here. This also changes the caller's object.
-                data.saveVersion = 2;
+                data.saveVersion = GameProgressData.CurrentSaveVersion;
                 var json = JsonUtility.ToJson(data, true);
                 var temp = ProgressPath + ".tmp";
                 // The temp file is written first, so a failed serialize or write leaves both the
@@ -185,7 +185,7 @@ namespace LucillesJourney.Core
 
                 // This only changes the version in memory. It reaches disk on the next
                 // SaveProgress.
-                data.saveVersion = 2;
+                data.saveVersion = GameProgressData.CurrentSaveVersion;
             }
 
             return data;

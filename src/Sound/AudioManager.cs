@@ -224,7 +224,7 @@ namespace LucillesJourney.Sound
 
         private void UpdateLevels()
         {
-            var masterScale = SettingsManager.MusicVolume * duck;
+            var musicScale = SettingsManager.MusicVolume * duck;
             // Gain moves 1/FadeSeconds per second, so a full music fade takes 1.8 s. Ambience
             // moves at half that rate, taking 3.6 s.
             var fadePerFrame = Time.unscaledDeltaTime / FadeSeconds;
@@ -235,7 +235,7 @@ namespace LucillesJourney.Sound
                 // An active voice with no clip targets 0, so a missing song fades to silence.
                 var target = voice == activeMusic && source.clip != null ? 1f : 0f;
                 musicGain[voice] = Mathf.MoveTowards(musicGain[voice], target, fadePerFrame);
-                source.volume = musicGain[voice] * masterScale;
+                source.volume = musicGain[voice] * musicScale;
 
                 // Let a faded-out voice stop so it releases its resources cleanly.
                 if (voice != activeMusic && source.isPlaying && musicGain[voice] <= 0.001f)
@@ -248,7 +248,7 @@ namespace LucillesJourney.Sound
             ambienceGain = Mathf.MoveTowards(ambienceGain, ambienceTarget, fadePerFrame * 0.5f);
             // For example, music setting 0.8, duck 0.55 and full gain give 1 × 0.55 × 0.8 × 0.55 ≈
             // 0.24.
-            ambienceSource.volume = ambienceGain * AmbienceLevel * masterScale;
+            ambienceSource.volume = ambienceGain * AmbienceLevel * musicScale;
             if (string.IsNullOrEmpty(currentAmbience) && ambienceSource.isPlaying && ambienceGain <= 0.001f)
             {
                 ambienceSource.Stop();
@@ -265,14 +265,14 @@ namespace LucillesJourney.Sound
             var next = Get(clipName);
             var idle = 1 - activeMusic;
 
-            var outgoing = musicSources[idle];
-            outgoing.Stop();
-            outgoing.clip = next;
+            var incoming = musicSources[idle];
+            incoming.Stop();
+            incoming.clip = next;
             musicGain[idle] = 0f;
-            outgoing.volume = 0f;
+            incoming.volume = 0f;
             if (next != null)
             {
-                outgoing.Play();
+                incoming.Play();
             }
 
             activeMusic = idle;
