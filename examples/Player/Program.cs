@@ -1,4 +1,4 @@
-// The start: a console host doing the Unity player's part on the engine stand-in. It boots the game,
+// A console host doing the Unity player's part on the engine stand-in. It boots the game,
 // steps frames at 60 per second of game time, reads typed commands (one a line) from standard
 // input and prints the screen as text.
 using System;

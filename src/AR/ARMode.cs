@@ -1,5 +1,4 @@
 using System.Collections;
-using LucillesJourney.Core;
 using LucillesJourney.World;
 using UnityEngine;
 using UnityEngine.InputSystem.XR;

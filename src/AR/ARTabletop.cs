@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using LucillesJourney.AR;
 using LucillesJourney.Core;
 using LucillesJourney.Interaction;
 using LucillesJourney.World;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Rendering;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.XR.ARFoundation;
@@ -117,10 +115,9 @@ namespace LucillesJourney.AR
             arCamera.nearClipPlane = 0.01f;
             arCamera.farClipPlane = 30f;
             arCamera.tag = "MainCamera";
-            AudioListener listener;
             // The game camera's listener is switched off in SetUpGameCamera, so this one becomes
             // the only listener in the scene.
-            if (!arCamera.TryGetComponent(out listener)) arCamera.gameObject.AddComponent<AudioListener>();
+            if (!arCamera.TryGetComponent(out AudioListener _)) arCamera.gameObject.AddComponent<AudioListener>();
         }
         /// <summary>
         /// Layers 0-7 are built-in, so only user layers are scanned, from the top down, for one

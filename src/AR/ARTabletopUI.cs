@@ -66,7 +66,7 @@ namespace LucillesJourney.AR
             scaler.referenceResolution = new Vector2(1920f, 1080f);
             scaler.screenMatchMode = CanvasScaler.ScreenMatchMode.MatchWidthOrHeight;
             scaler.matchWidthOrHeight = 0.5f;
-            canvasObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+            canvasObject.AddComponent<GraphicRaycaster>();
             RectTransform parent = (RectTransform)canvasObject.transform;
             hint = UIFactory.Text(parent, "Hint", "", TextStyle.Label, PixelTheme.Cream, TextAlignmentOptions.Center);
             UIFactory.Anchor(hint.rectTransform, new Vector2(0.5f, 0f), new Vector2(0.5f, 0f), new Vector2(0f, 230f),

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Unity.Collections;
 
 namespace LucillesJourney.AR
 {
@@ -158,13 +157,13 @@ namespace LucillesJourney.AR
             int x0 = cx - Half, y0 = cy - Half, size = Half * 2;
 
             // A patch of featureless sky would match anywhere equally well and drag the whole fit.
-            int have = 0;
+            int lumaSum = 0;
             for (int y = 0; y < size; y++)
             {
                 int row = (y0 + y) * Width + x0;
-                for (int x = 0; x < size; x++) have += prev[row + x];
+                for (int x = 0; x < size; x++) lumaSum += prev[row + x];
             }
-            int mean = have / (size * size);
+            int mean = lumaSum / (size * size);
             int texture = 0;
             for (int y = 0; y < size; y++)
             {
@@ -183,9 +182,9 @@ namespace LucillesJourney.AR
                 int sum = 0;
                 for (int y = 0; y < size; y++)
                 {
-                    int a = (y0 + y) * Width + x0;
-                    int b = (y0 + y + ty) * Width + x0 + tx;
-                    for (int x = 0; x < size; x++) sum += Mathf.Abs(prev[a + x] - cur[b + x]);
+                    int row = (y0 + y) * Width + x0;
+                    int shiftedRow = (y0 + y + ty) * Width + x0 + tx;
+                    for (int x = 0; x < size; x++) sum += Mathf.Abs(prev[row + x] - cur[shiftedRow + x]);
                 }
                 int index = (ty + Radius) * side + (tx + Radius);
                 sad[index] = sum;
@@ -226,38 +225,37 @@ namespace LucillesJourney.AR
             for (int pass = 0; pass < 2; pass++)
             {
                 int count = 0;
-                // dx and dy are the means of the displaced points, not of the flow.
-                double sx = 0, sy = 0, dx = 0, dy = 0;
+                double sx = 0, sy = 0, qx = 0, qy = 0;
                 for (int i = 0; i < n; i++)
                 {
                     if (!keep[i]) continue;
-                    count++; sx += px[i]; sy += py[i]; dx += px[i] + fx[i]; dy += py[i] + fy[i];
+                    count++; sx += px[i]; sy += py[i]; qx += px[i] + fx[i]; qy += py[i] + fy[i];
                 }
                 // A fit needs at least five kept points, on either pass.
                 if (count < 5) return false;
-                sx /= count; sy /= count; dx /= count; dy /= count;
+                sx /= count; sy /= count; qx /= count; qy /= count;
 
-                // Closed-form least squares for q = [a -b; b a] p + t. Here pp sums dot products,
-                // cross sums cross products and pq sums the source spread.
-                double pp = 0, cross = 0, pq = 0;
+                // Closed-form least squares for q = [a -b; b a] p + t. Here dot sums dot products,
+                // cross sums cross products and spread sums the source spread.
+                double dot = 0, cross = 0, spread = 0;
                 for (int i = 0; i < n; i++)
                 {
                     if (!keep[i]) continue;
                     double u = px[i] - sx, v = py[i] - sy;
-                    double u2 = px[i] + fx[i] - dx, v2 = py[i] + fy[i] - dy;
-                    pp += u * u2 + v * v2;
+                    double u2 = px[i] + fx[i] - qx, v2 = py[i] + fy[i] - qy;
+                    dot += u * u2 + v * v2;
                     cross += u * v2 - v * u2;
-                    pq += u * u + v * v;
+                    spread += u * u + v * v;
                 }
                 // Points with almost no spread give no usable scale or rotation.
-                if (pq < 1e-3) return false;
+                if (spread < 1e-3) return false;
 
-                a = (float)(pp / pq);
-                b = (float)(cross / pq);
+                a = (float)(dot / spread);
+                b = (float)(cross / spread);
                 // The shift carries the source centroid, after scaling and turning, onto the
                 // target centroid.
-                t = new Vector2((float)(dx - (a * sx - b * sy)),
-                                (float)(dy - (b * sx + a * sy)));
+                t = new Vector2((float)(qx - (a * sx - b * sy)),
+                                (float)(qy - (b * sx + a * sy)));
 
                 // The second pass's fit is the result, so only one round of rejection happens.
                 if (pass == 1) break;

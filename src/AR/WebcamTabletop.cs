@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.Events;
 using LucillesJourney.Core;
 using LucillesJourney.Gamification.UI;
 using LucillesJourney.Interaction;
@@ -257,11 +256,11 @@ namespace LucillesJourney.AR
         void Update()
         {
             // The camera keys are read before the ending check, so they work there too.
-            var cam = Keyboard.current;
-            if (cam != null)
+            var keyboard = Keyboard.current;
+            if (keyboard != null)
             {
-                if (cam.fKey.wasPressedThisFrame) feed.ToggleMirror();
-                if (cam.cKey.wasPressedThisFrame) feed.Next();
+                if (keyboard.fKey.wasPressedThisFrame) feed.ToggleMirror();
+                if (keyboard.cKey.wasPressedThisFrame) feed.Next();
             }
             feed.Tick(backgroundFit);
 
@@ -276,7 +275,6 @@ namespace LucillesJourney.AR
             // Still null while Start is waiting for CameraFollow2D.
             if (gameCamera == null) return;
 
-            var keyboard = Keyboard.current;
             var mouse = Mouse.current;
             var pointer = Pointer.current;
             // Unscaled time, so the control rates do not depend on the game's time scale.
@@ -359,15 +357,15 @@ namespace LucillesJourney.AR
         {
             if (HintBlocked) { SetHint(""); return; }
 
-            string lookHint = "T: anchor to scene " + (anchorToScene ? "ON" : "OFF");
+            string anchorHint = "T: anchor to scene " + (anchorToScene ? "ON" : "OFF");
             if (!placed)
             {
-                SetHint("Click to place the board   Scroll or + / -: size   Z / X: rotate   C: camera   F: mirror   " + lookHint);
+                SetHint("Click to place the board   Scroll or + / -: size   Z / X: rotate   C: camera   F: mirror   " + anchorHint);
                 return;
             }
             if (showHelp || Time.unscaledTime < helpUntil)
             {
-                SetHint("M: move board   " + lookHint + "   Scroll or + / -: size   Z / X: rotate   C: camera   F: mirror   H: hide help");
+                SetHint("M: move board   " + anchorHint + "   Scroll or + / -: size   Z / X: rotate   C: camera   F: mirror   H: hide help");
                 return;
             }
             SetHint("H: camera help");
