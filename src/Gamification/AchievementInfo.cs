@@ -7,15 +7,12 @@ namespace LucillesJourney.Gamification
     /// </summary>
     public sealed class AchievementInfo
     {
-        /// <summary>
-        /// Measure returns (achieved, total), e.g. (3, 5) when three of five steps are done.
-        /// </summary>
         public string Id;
         public string Title;
         public string Description;
         public string IconKey;
 
-        /// <summary>Current progress as (achieved, total).</summary>
+        /// <summary>Current progress as (achieved, total), e.g. (3, 5) when three of five steps are done.</summary>
         public Func<(int achieved, int total)> Measure;
     }
 }

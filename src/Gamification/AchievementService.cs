@@ -86,7 +86,7 @@ namespace LucillesJourney.Gamification
         /// </summary>
         static GameManager Game => GameManager.Instance;
 
-        static (int memories, int total) BestChapterMemories()
+        static (int done, int total) BestChapterMemories()
         {
             // Starting at 0 of 1 gives a ratio of zero and a nonzero divisor. If no chapter has
             // memories, this stays 0 of 1 and never unlocks.

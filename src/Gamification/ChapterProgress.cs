@@ -1,6 +1,3 @@
-using UnityEngine;
-using LucillesJourney.Core;
-
 namespace LucillesJourney.Gamification
 {
     public sealed class ChapterProgress

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using LucillesJourney.Core;
 using TMPro;
 using UnityEngine;
@@ -9,8 +8,6 @@ namespace LucillesJourney.Gamification.UI
     /// <summary>The Achievements tab body: the badge list against a detail panel.</summary>
     public class AchievementsPage : HubPage
     {
-        private const int S = 3;
-
         public override HubTab Tab => HubTab.Achievements;
         /// <summary>
         /// This is null until Refresh has built the first row.
@@ -43,7 +40,7 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.VBox(list.gameObject, 9f, 6, TextAnchor.UpperLeft, true, false);
             UIFactory.FitHeight(list.gameObject);
 
-            var detail = UIFactory.Panel(root, "Detail", "ui_slot_open");
+            var detail = UIFactory.Panel(root, "Detail", PixelTheme.SlotOpen);
             UIFactory.Size(detail.gameObject, 330f, -1f, 1f, 1f, 210f, -1f);
             UIFactory.VBox(detail.gameObject, 9f, 18, TextAnchor.UpperCenter, true, false);
             detailIcon = UIFactory.Icon(detail.transform, "Icon", null, 6);
@@ -53,10 +50,6 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.Spacer(detail.transform, 0f, 1f);
             detailProgressLabel = UIFactory.Text(detail.transform, "Progress", "", TextStyle.Body, PixelTheme.MidBrown, TextAlignmentOptions.Top);
             detailBar = UIFactory.Bar(detail.transform, "Bar", PixelTheme.Teal, 24f);
-        }
-
-        public override void OnShow()
-        {
         }
 
         public override void Refresh()
@@ -92,16 +85,16 @@ namespace LucillesJourney.Gamification.UI
         {
             // A click shows this badge's details.
             var b = UIFactory.MakeCardButton(list, a.Id, () => ShowDetail(a),
-                unlocked ? "ui_slot_open" : "ui_slot");
+                unlocked ? PixelTheme.SlotOpen : "ui_slot");
             UIFactory.HBox(b.gameObject, 12f, 9, TextAnchor.MiddleLeft, false, true);
             if (first == null)
             {
                 first = b;
             }
 
-            var n = b.gameObject.AddComponent<SelectNotifier>();
+            var notifier = b.gameObject.AddComponent<SelectNotifier>();
             // Keyboard or controller focus shows the details too, not only a click.
-            n.OnSelected = () => ShowDetail(a);
+            notifier.OnSelected = () => ShowDetail(a);
 
             var icon = UIFactory.Icon(b.transform, "Icon", a.IconKey, 2);
             if (!unlocked)
@@ -136,8 +129,7 @@ namespace LucillesJourney.Gamification.UI
             selectedId = a.Id;
             bool unlocked = GameManager.Instance.IsAchievementUnlocked(a.Id);
             var (current, target) = AchievementService.Progress(a);
-            var sprite = PixelTheme.Sprite(a.IconKey);
-            detailIcon.sprite = sprite;
+            detailIcon.sprite = PixelTheme.Sprite(a.IconKey);
             detailIcon.color = unlocked ? Color.white : new Color(0.12f, 0.12f, 0.14f, 1f);
             detailTitle.text = a.Title;
             detailStatus.text = unlocked ? "Unlocked" : "Locked";

@@ -39,7 +39,7 @@ namespace LucillesJourney.Gamification.UI
         protected override void Build(RectTransform root)
         {
             RectTransform frame = BuildFrame(root, "Chapter complete", IconKeys.Check, new Vector2(1500, 900),
-                out RectTransform panel);
+                out _);
             UIFactory.HBox(frame.gameObject, 24, 0, TextAnchor.UpperLeft);
 
             RectTransform left = UIFactory.ScrollView(frame, "Left", out _);

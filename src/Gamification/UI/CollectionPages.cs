@@ -1,6 +1,5 @@
 namespace LucillesJourney.Gamification.UI
 {
-    using System;
     using System.Collections.Generic;
     using System.Linq;
     using TMPro;
@@ -121,7 +120,7 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.Size(main.gameObject, flexWidth: 1, flexHeight: 1);
             UIFactory.HBox(main.gameObject, 18, 0, TextAnchor.UpperLeft, false, false);
 
-            var artFrame = UIFactory.Panel(main, "ArtFrame", "ui_slot_open", null, false);
+            var artFrame = UIFactory.Panel(main, "ArtFrame", PixelTheme.SlotOpen, null, false);
             UIFactory.VBox(artFrame.gameObject, 0, 12, TextAnchor.MiddleCenter, false, false);
             detailArt = UIFactory.Icon(artFrame.transform, "Art", null, DetailArtScale);
 
@@ -137,7 +136,7 @@ namespace LucillesJourney.Gamification.UI
             detailBody = detailScroll;
 
             // The label comes from the lowercased noun, for example "Back to memories".
-            backButton = UIFactory.MakeButton(detailView, "Back", "Back to " + Noun.ToLower(), () => CloseDetail(), ButtonKind.Primary, "icon_arrow_left", 330, 60, TextAlignmentOptions.Center);
+            backButton = UIFactory.MakeButton(detailView, "Back", "Back to " + Noun.ToLower(), () => CloseDetail(), ButtonKind.Primary, IconKeys.ArrowLeft, 330, 60, TextAlignmentOptions.Center);
 
             // The page opens on the grid. The detail view shows only through OpenDetail.
             detailView.gameObject.SetActive(false);
@@ -198,9 +197,9 @@ namespace LucillesJourney.Gamification.UI
             var found = all.Count(e => e.Discovered);
             var scopedFound = inScope.Count(e => e.Discovered);
             // The percentage is dropped for an empty chapter to avoid dividing by zero.
-            var where = filter < 0 ? "" : $"   Chapter {filter + 1}: {scopedFound} of {inScope.Count}"
+            var chapterSuffix = filter < 0 ? "" : $"   Chapter {filter + 1}: {scopedFound} of {inScope.Count}"
                 + (inScope.Count > 0 ? " (" + JourneyStats.Percent((float)scopedFound / inScope.Count) + ")" : "");
-            countLabel.text = $"{Noun} found: {found} of {all.Count}{where}";
+            countLabel.text = $"{Noun} found: {found} of {all.Count}{chapterSuffix}";
 
             UIFactory.ClearChildren(grid);
             // The old cards are gone, so the focus target must be found again while building.
@@ -237,7 +236,7 @@ namespace LucillesJourney.Gamification.UI
             if (e.Discovered)
             {
                 // The object name must be the entry id because CloseDetail matches on it.
-                slot = UIFactory.Panel(grid, e.Id, "ui_slot_open", null, true);
+                slot = UIFactory.Panel(grid, e.Id, PixelTheme.SlotOpen, null, true);
                 var button = slot.gameObject.AddComponent<Button>();
                 button.targetGraphic = slot;
                 button.transition = Selectable.Transition.ColorTint;
@@ -282,11 +281,10 @@ namespace LucillesJourney.Gamification.UI
             if (!e.Discovered)
             {
                 var lockIcon = UIFactory.Icon(slot.transform, "Lock", "icon_lock", 2);
-                var rt = lockIcon.rectTransform;
                 // ignoreLayout keeps the vertical layout from stacking the icon under the title.
                 // It is pinned 6 px inside the top-right corner at 32×32.
                 lockIcon.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
-                UIFactory.Anchor(rt, new Vector2(1, 1), new Vector2(1, 1), new Vector2(-6, -6), new Vector2(32, 32));
+                UIFactory.Anchor(lockIcon.rectTransform, new Vector2(1, 1), new Vector2(1, 1), new Vector2(-6, -6), new Vector2(32, 32));
             }
             // This shares the lock's corner. The two never coincide because a new card is always
             // found.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using LucillesJourney.Core;
 
 namespace LucillesJourney.Gamification.UI
 {
@@ -70,7 +69,7 @@ namespace LucillesJourney.Gamification.UI
                     TextStyle.BodySmall, PixelTheme.Sand, TextAlignmentOptions.TopLeft).gameObject,
                 width: -1, flexWidth: 1);
 
-            back = UIFactory.MakeButton(frame, "Back", "Back", () => Ui.Back(), ButtonKind.Primary, "icon_arrow_left", 90 * S, 22 * S);
+            back = UIFactory.MakeButton(frame, "Back", "Back", () => Ui.Back(), ButtonKind.Primary, IconKeys.ArrowLeft, 90 * S, 22 * S);
         }
     }
 }

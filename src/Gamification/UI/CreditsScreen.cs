@@ -48,7 +48,7 @@ namespace LucillesJourney.Gamification.UI
                 UIFactory.Size(rolesText.gameObject, width: -1, flexWidth: 1);
             }
 
-            back = UIFactory.MakeButton(frame, "Back", "Back", () => Ui.Back(), ButtonKind.Primary, "icon_arrow_left", 90 * S, 22 * S);
+            back = UIFactory.MakeButton(frame, "Back", "Back", () => Ui.Back(), ButtonKind.Primary, IconKeys.ArrowLeft, 90 * S, 22 * S);
         }
     }
 }

@@ -45,12 +45,12 @@ namespace LucillesJourney.Gamification.UI
         /// OnOpen has disabled.
         /// </summary>
         protected override Selectable DefaultSelection =>
-            cards.Count > 0 ? (Selectable)cards[0].Button : confirmButton;
+            cards.Count > 0 ? cards[0].Button : confirmButton;
 
         protected override void Build(RectTransform root)
         {
             RectTransform frame = BuildFrame(root, "A Second Chance", IconKeys.Journey, new Vector2(1780, 960),
-                out RectTransform panel);
+                out _);
             UIFactory.VBox(frame.gameObject, 12, 0, TextAnchor.UpperLeft);
 
             RectTransform scroll = UIFactory.ScrollView(frame, "Scroll", out _);

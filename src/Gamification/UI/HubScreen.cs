@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using LucillesJourney.Core;
-using LucillesJourney.Interaction;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -88,7 +85,7 @@ namespace LucillesJourney.Gamification.UI
                 Selectable page = current?.Page?.DefaultSelection;
                 // Falls back to the tab's own button when the page has no default or it cannot be
                 // interacted with. This is null before Build.
-                return page != null && page.IsInteractable() ? page : (Selectable)current?.Button;
+                return page != null && page.IsInteractable() ? page : current?.Button;
             }
         }
 
@@ -109,8 +106,7 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.VBox(side.gameObject, 6, 0);
             foreach (TabInfo tab in tabs)
             {
-                TabInfo captured = tab;
-                tab.Button = UIFactory.MakeButton(side, tab.Label + "Tab", tab.Label, () => SelectTab(captured.Tab, true),
+                tab.Button = UIFactory.MakeButton(side, tab.Label + "Tab", tab.Label, () => SelectTab(tab.Tab, true),
                     ButtonKind.Tab, tab.Icon, -1, 17 * S, TextAlignmentOptions.MidlineLeft);
             }
             UIFactory.Spacer(side, 0, 1);
@@ -179,7 +175,7 @@ namespace LucillesJourney.Gamification.UI
         public void CycleIfOpen(int direction, JourneyUI ui)
         {
             // Cycling applies only while the hub is the top screen.
-            if (ui.CurrentScreen != (JourneyScreen)this) return;
+            if (ui.CurrentScreen != this) return;
             // Adding tabs.Count keeps the index non-negative for direction -1: from 0, (0 - 1 + 7)
             // % 7 = 6. Steps larger than the tab count would go negative.
             int index = (tabs.IndexOf(current) + direction + tabs.Count) % tabs.Count;

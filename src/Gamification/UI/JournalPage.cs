@@ -12,8 +12,6 @@ namespace LucillesJourney.Gamification.UI
     /// memory was discovered or the keepsake was collected.</summary>
     public class JournalPage : HubPage
     {
-        private const int S = 3;
-
         private RectTransform list;
         private TMP_Text     emptyLabel;
         private TMP_Text     detailTitle;
@@ -85,7 +83,7 @@ namespace LucillesJourney.Gamification.UI
                 foreach (var m in memories)
                     AddEntry("memory:" + m.Id, m.Title, "icon_memory", () => ShowMemory(m));
                 foreach (var k in keepsakes)
-                    AddEntry("keepsake:" + k.Id, k.Title, "icon_keepsake", () => ShowKeepsake(k));
+                    AddEntry("keepsake:" + k.Id, k.Title, IconKeys.Keepsake, () => ShowKeepsake(k));
             }
 
             // With nothing found, the empty message takes the place of every detail widget.
@@ -100,7 +98,7 @@ namespace LucillesJourney.Gamification.UI
 
         private void AddEntry(string key, string title, string icon, System.Action show)
         {
-            var row = UIFactory.MakeCardButton(list, key, show, spriteName: "ui_slot_open");
+            var row = UIFactory.MakeCardButton(list, key, show, spriteName: PixelTheme.SlotOpen);
             UIFactory.HBox(row.gameObject, 9, padding: 9, align: TextAnchor.MiddleLeft, expandWidth: false, expandHeight: true);
             UIFactory.Icon(row.transform, "Icon", icon, scale: 2);
             var t = UIFactory.Text(row.transform, "Title", title, TextStyle.BodySmall, PixelTheme.DeepBrown, TextAlignmentOptions.MidlineLeft);
@@ -131,7 +129,7 @@ namespace LucillesJourney.Gamification.UI
             Show(k.Title, k.Chapter, k.IconKey, 6, new[] { k.Description });
         }
 
-        private void Show(string title, ChapterId chapter, string artKey, int artScale, System.Collections.Generic.IEnumerable<string> paragraphs)
+        private void Show(string title, ChapterId chapter, string artKey, int artScale, IEnumerable<string> paragraphs)
         {
             detailTitle.text = title;
             // A chapter missing from the catalog leaves the meta line empty.

@@ -1,5 +1,4 @@
 using LucillesJourney.Core;
-using Game = LucillesJourney.Core.GameManager;
 using LucillesJourney.Narrative;
 using TMPro;
 using UnityEngine;
@@ -97,9 +96,9 @@ namespace LucillesJourney.Gamification.UI
             row.gameObject.GetComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
 
             UIFactory.MakeButton(row, "JournalButton", "J", () => ui.OpenHub(HubTab.Quests),
-                                 ButtonKind.Secondary, "icon_scroll", 44 * S, 18 * S);
+                                 ButtonKind.Secondary, IconKeys.Scroll, 44 * S, 18 * S);
             UIFactory.MakeButton(row, "AlbumButton", "M", () => ui.OpenHub(HubTab.Memories),
-                                 ButtonKind.Secondary, "icon_album", 44 * S, 18 * S);
+                                 ButtonKind.Secondary, IconKeys.Album, 44 * S, 18 * S);
             UIFactory.MakeButton(row, "PauseButton", "Esc", () => ui.OpenPause(),
                                  ButtonKind.Secondary, "icon_pause", 64 * S, 18 * S);
         }
@@ -108,7 +107,7 @@ namespace LucillesJourney.Gamification.UI
 
         public void Refresh()
         {
-            var chapter = JourneyCatalog.GetChapter(Game.Instance.CurrentChapterId);
+            var chapter = JourneyCatalog.GetChapter(GameManager.Instance.CurrentChapterId);
             // With no catalog chapter (for instance between journeys) the labels keep their last
             // text.
             if (chapter == null) return;
@@ -122,7 +121,7 @@ namespace LucillesJourney.Gamification.UI
                 hintLabel.text = "";
                 // The hint line is hidden so an empty line takes no space.
                 hintRow.SetActive(false);
-                objectiveIcon.sprite = PixelTheme.Sprite("icon_check");
+                objectiveIcon.sprite = PixelTheme.Sprite(IconKeys.Check);
             }
             else
             {
@@ -146,7 +145,7 @@ namespace LucillesJourney.Gamification.UI
         /// no journey of its own.</summary>
         public void Tick()
         {
-            bool hasJourney  = Game.Instance.CurrentChapterId != ChapterId.None;
+            bool hasJourney  = GameManager.Instance.CurrentChapterId != ChapterId.None;
             bool storyOn     = NarrativePanelUI.Instance != null && NarrativePanelUI.Instance.IsShowing;
             // Hidden while any screen, the story panel or a legacy choice is up, and in scenes
             // whose chapter is None.
@@ -155,7 +154,7 @@ namespace LucillesJourney.Gamification.UI
             float target = show ? 1 : 0;
             // Alpha units per second: 6 fades fully in about a sixth of a second, 100 effectively
             // snaps. Unscaled time keeps the fade running while the game's time scale is 0.
-            float speed  = Core.SettingsManager.ReducedMotion ? 100 : 6;
+            float speed  = SettingsManager.ReducedMotion ? 100 : 6;
             group.alpha  = Mathf.MoveTowards(group.alpha, target, Time.unscaledDeltaTime * speed);
             // Input follows the target at once, not the fading alpha: a panel fading out cannot be
             // clicked, one fading in can.
@@ -207,7 +206,7 @@ namespace LucillesJourney.Gamification.UI
         /// <summary>Puts keyboard/gamepad focus on the screen's first control.</summary>
         public void Focus()
         {
-            var es = UnityEngine.EventSystems.EventSystem.current;
+            var es = EventSystem.current;
             if (es == null) return;
             var target = DefaultSelection;
             // Clearing first makes the EventSystem send OnSelect again even when the target was
@@ -230,8 +229,8 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.VBox(frame.gameObject, spacing: 15, padding: 24, align: TextAnchor.UpperLeft, expandWidth: true);
 
             titleRow = UIFactory.Rect(frame.transform, "TitleRow");
-            // Title bar is at least 20 * 3 = 60 units tall.
-            UIFactory.Size(titleRow.gameObject, minHeight: 20 * 3);
+            // Title bar is at least 20 * S = 60 units tall.
+            UIFactory.Size(titleRow.gameObject, minHeight: 20 * UIFactory.S);
             UIFactory.HBox(titleRow.gameObject, 12, align: TextAnchor.MiddleLeft, expandWidth: false, expandHeight: true);
             if (!string.IsNullOrEmpty(iconName))
                 UIFactory.Icon(titleRow, "Icon", iconName, scale: 3);
@@ -249,8 +248,8 @@ namespace LucillesJourney.Gamification.UI
         protected static TMP_Text AddHint(Transform parent, string text)
         {
             var t = UIFactory.Text(parent, "Hint", text, TextStyle.Meta, PixelTheme.Sand, TextAlignmentOptions.MidlineLeft);
-            // Hint line is at least 12 * 3 = 36 units tall.
-            UIFactory.Size(t.gameObject, minHeight: 12 * 3);
+            // Hint line is at least 12 * S = 36 units tall.
+            UIFactory.Size(t.gameObject, minHeight: 12 * UIFactory.S);
             return t;
         }
     }

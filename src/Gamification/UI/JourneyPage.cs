@@ -17,7 +17,6 @@ namespace LucillesJourney.Gamification.UI
     /// </remarks>
     public class JourneyPage : HubPage
     {
-        private const int S = 3;
         public override HubTab Tab => HubTab.Journey;
         /// <summary>
         /// Chapter cards can take focus, but this tab opens with nothing selected.
@@ -26,17 +25,17 @@ namespace LucillesJourney.Gamification.UI
 
         private PixelBar storyBar;
         private PixelBar exploreBar;
-        private TMPro.TMP_Text storyLabel;
-        private TMPro.TMP_Text exploreLabel;
-        private TMPro.TMP_Text decisionLabel;
-        private TMPro.TMP_Text statusLabel;
+        private TMP_Text storyLabel;
+        private TMP_Text exploreLabel;
+        private TMP_Text decisionLabel;
+        private TMP_Text statusLabel;
         private RectTransform cardsHost;
 
         protected override void Build(RectTransform root)
         {
             UIFactory.VBox(root.gameObject, 9f, 0, TextAnchor.UpperLeft, true, false);
 
-            var summary = UIFactory.Panel(root, "Summary", "ui_slot_open");
+            var summary = UIFactory.Panel(root, "Summary", PixelTheme.SlotOpen);
             UIFactory.HBox(summary.gameObject, 18f, 12, TextAnchor.MiddleLeft, true, false);
             UIFactory.Size(summary.gameObject, -1f, -1f, -1f, -1f, -1f, 156f);
 
@@ -95,7 +94,6 @@ namespace LucillesJourney.Gamification.UI
             // Cards and connectors are rebuilt from scratch on every Refresh.
             UIFactory.ClearChildren(cardsHost);
 
-            // Two rows of three instead of one strip of six.
             var all = JourneyStats.AllChapters().ToList();
             // The grid is fixed at two rows of three, so AllChapters must yield at least six
             // chapters, and any after the sixth are never shown. The card at r = 1, c = 2 is
@@ -139,7 +137,7 @@ namespace LucillesJourney.Gamification.UI
         {
             bool locked = p.State == ChapterState.Locked;
             var card = UIFactory.Panel(row, p.Info.ShortTitle,
-                locked ? "ui_slot" : "ui_slot_open");
+                locked ? "ui_slot" : PixelTheme.SlotOpen);
             // The cards are a read-only map: focusable, but not buttons.
             UIFactory.MakeFocusable(card);
             UIFactory.Size(card.gameObject, 354f, -1f, 1f, 1f, 120f, -1f);
@@ -211,7 +209,7 @@ namespace LucillesJourney.Gamification.UI
                 case ChapterState.InProgress:
                     return ("In progress", "icon_objective", PixelTheme.Hex("8A5A2B"));
                 case ChapterState.Completed:
-                    return ("Completed", "icon_check", PixelTheme.Hex("3F6B45"));
+                    return ("Completed", IconKeys.Check, PixelTheme.Hex("3F6B45"));
                 // Every state other than the four listed falls through to Fully explored.
                 default:
                     return ("Fully explored", "icon_star", PixelTheme.Hex("8A6A12"));

@@ -38,12 +38,12 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.Grid(grid.gameObject, new Vector2(162, 20) * S, new Vector2(4, 3) * S, 2);
             // Four rows of 60 plus three gaps of 9 come to 267, which is 89 * S.
             UIFactory.Size(grid.gameObject, height: 89 * S);
-            UIFactory.MakeButton(grid, "Quests", "Quest Journal", () => Ui.OpenHub(HubTab.Quests), ButtonKind.Secondary, "icon_scroll", height: 18 * S);
-            UIFactory.MakeButton(grid, "Memories", "Memory Album", () => Ui.OpenHub(HubTab.Memories), ButtonKind.Secondary, "icon_album", height: 18 * S);
-            UIFactory.MakeButton(grid, "Keepsakes", "Keepsakes", () => Ui.OpenHub(HubTab.Keepsakes), ButtonKind.Secondary, "icon_keepsake", height: 18 * S);
-            UIFactory.MakeButton(grid, "Achievements", "Achievements", () => Ui.OpenHub(HubTab.Achievements), ButtonKind.Secondary, "icon_trophy", height: 18 * S);
-            UIFactory.MakeButton(grid, "Journey", "Journey", () => Ui.OpenHub(HubTab.Journey), ButtonKind.Secondary, "icon_journey", height: 18 * S);
-            UIFactory.MakeButton(grid, "Statistics", "Statistics", () => Ui.OpenHub(HubTab.Statistics), ButtonKind.Secondary, "icon_stats", height: 18 * S);
+            UIFactory.MakeButton(grid, "Quests", "Quest Journal", () => Ui.OpenHub(HubTab.Quests), ButtonKind.Secondary, IconKeys.Scroll, height: 18 * S);
+            UIFactory.MakeButton(grid, "Memories", "Memory Album", () => Ui.OpenHub(HubTab.Memories), ButtonKind.Secondary, IconKeys.Album, height: 18 * S);
+            UIFactory.MakeButton(grid, "Keepsakes", "Keepsakes", () => Ui.OpenHub(HubTab.Keepsakes), ButtonKind.Secondary, IconKeys.Keepsake, height: 18 * S);
+            UIFactory.MakeButton(grid, "Achievements", "Achievements", () => Ui.OpenHub(HubTab.Achievements), ButtonKind.Secondary, IconKeys.Trophy, height: 18 * S);
+            UIFactory.MakeButton(grid, "Journey", "Journey", () => Ui.OpenHub(HubTab.Journey), ButtonKind.Secondary, IconKeys.Journey, height: 18 * S);
+            UIFactory.MakeButton(grid, "Statistics", "Statistics", () => Ui.OpenHub(HubTab.Statistics), ButtonKind.Secondary, IconKeys.Stats, height: 18 * S);
             UIFactory.MakeButton(grid, "Settings", "Settings", () => Ui.OpenSettings(), ButtonKind.Secondary, "icon_settings", height: 18 * S);
             UIFactory.MakeButton(grid, "Controls", "Controls", () => Ui.OpenControls(), ButtonKind.Secondary, "icon_help", height: 18 * S);
 

@@ -41,7 +41,7 @@ namespace LucillesJourney.Gamification.UI
                 Key = "obj:" + o.Id,
                 Heading = o.Kind == ObjectiveKind.Step ? "Step complete" : "Objective complete",
                 Title = o.Title,
-                Icon = "icon_check",
+                Icon = IconKeys.Check,
                 Accent = PixelTheme.Green,
                 Hold = 2f,
                 IconScale = 3,

@@ -13,7 +13,6 @@ namespace LucillesJourney.Gamification.UI
     /// </summary>
     public class QuestsPage : HubPage
     {
-        private const int S = 3;
         private ChapterId chapter;
         private TMP_Text chapterLabel;
         private TMP_Text summaryLabel;
@@ -26,7 +25,7 @@ namespace LucillesJourney.Gamification.UI
         /// Focus goes to Next while it can be pressed, otherwise to Prev. With only chapter 0
         /// reachable, both are disabled and Prev is still returned.
         /// </summary>
-        public override Selectable DefaultSelection { get { return next != null && next.interactable ? (Selectable)next : prev; } }
+        public override Selectable DefaultSelection { get { return next != null && next.interactable ? next : prev; } }
 
         protected override void Build(RectTransform root)
         {
@@ -35,15 +34,15 @@ namespace LucillesJourney.Gamification.UI
             RectTransform nav = UIFactory.Rect(root, "Header");
             UIFactory.Size(nav.gameObject, -1f, 60f);
             UIFactory.HBox(nav.gameObject, 9f, 0, TextAnchor.MiddleLeft, false, true);
-            prev = UIFactory.MakeButton(nav, "Prev", null, () => Step(-1), ButtonKind.Secondary, "icon_arrow_left", 78f, 60f, TextAlignmentOptions.Center);
+            prev = UIFactory.MakeButton(nav, "Prev", null, () => Step(-1), ButtonKind.Secondary, IconKeys.ArrowLeft, 78f, 60f, TextAlignmentOptions.Center);
             chapterLabel = UIFactory.Text(nav, "Chapter", string.Empty, TextStyle.Body, PixelTheme.Cream, TextAlignmentOptions.Midline);
             UIFactory.Size(chapterLabel.gameObject, flexWidth: 1f);
-            next = UIFactory.MakeButton(nav, "Next", null, () => Step(+1), ButtonKind.Secondary, "icon_arrow_right", 78f, 60f, TextAlignmentOptions.Center);
+            next = UIFactory.MakeButton(nav, "Next", null, () => Step(+1), ButtonKind.Secondary, IconKeys.ArrowRight, 78f, 60f, TextAlignmentOptions.Center);
 
             summaryLabel = UIFactory.Text(root, "Summary", string.Empty, TextStyle.Meta, PixelTheme.Sand, TextAlignmentOptions.Midline);
             UIFactory.Size(summaryLabel.gameObject, -1f, 36f);
 
-            content = UIFactory.ScrollView(root, "List", out ScrollRect scroll);
+            content = UIFactory.ScrollView(root, "List", out _);
             UIFactory.VBox(content.gameObject, 9f, 6, TextAnchor.UpperLeft, true, false);
             UIFactory.FitHeight(content.gameObject);
         }
@@ -132,11 +131,11 @@ namespace LucillesJourney.Gamification.UI
         {
             bool complete = JourneyStats.IsObjectiveDone(o);
             // Completed cards are drawn at 0.72 alpha so they read as faded next to open ones.
-            Image card = UIFactory.Panel(content, o.Id, "ui_slot_open", complete ? new Color(1f, 1f, 1f, 0.72f) : Color.white, false);
+            Image card = UIFactory.Panel(content, o.Id, PixelTheme.SlotOpen, complete ? new Color(1f, 1f, 1f, 0.72f) : Color.white, false);
             UIFactory.MakeFocusable(card);
             UIFactory.HBox(card.gameObject, 12f, 12, TextAnchor.UpperLeft, false, false);
 
-            UIFactory.Icon(card.transform, "State", complete ? "icon_check" : "icon_box", 3, null);
+            UIFactory.Icon(card.transform, "State", complete ? IconKeys.Check : "icon_box", 3, null);
 
             RectTransform column = UIFactory.Rect(card.transform, "Texts");
             UIFactory.VBox(column.gameObject, 0f, 0, TextAnchor.UpperLeft, true, false);
@@ -159,7 +158,7 @@ namespace LucillesJourney.Gamification.UI
                     bool stepDone = GameManager.Instance.IsObjectiveComplete(stepId);
                     RectTransform line = UIFactory.Rect(column, "Step");
                     UIFactory.HBox(line.gameObject, 6f, 0, TextAnchor.MiddleLeft, false, false);
-                    UIFactory.Icon(line, "State", stepDone ? "icon_check" : "icon_box", 2, null);
+                    UIFactory.Icon(line, "State", stepDone ? IconKeys.Check : "icon_box", 2, null);
                     UIFactory.Text(line, "Label", step.Title, TextStyle.BodySmall, stepDone ? PixelTheme.MidBrown : PixelTheme.DeepBrown, TextAlignmentOptions.MidlineLeft);
                 }
             }
@@ -170,8 +169,7 @@ namespace LucillesJourney.Gamification.UI
 
             if (o.Optional)
             {
-                TextMeshProUGUI tag = UIFactory.Text(card.transform, "Tag", "Optional", TextStyle.Meta, PixelTheme.Blue, TextAlignmentOptions.TopRight);
-                tag.color = PixelTheme.Hex("3E5A6E");
+                TextMeshProUGUI tag = UIFactory.Text(card.transform, "Tag", "Optional", TextStyle.Meta, PixelTheme.Hex("3E5A6E"), TextAlignmentOptions.TopRight);
                 UIFactory.Size(tag.gameObject, 156f);
             }
         }

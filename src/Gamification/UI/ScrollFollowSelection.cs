@@ -18,7 +18,7 @@ namespace LucillesJourney.Gamification.UI
 
         private void OnEnable()
         {
-            this.enabledFrame = Time.frameCount;
+            enabledFrame = Time.frameCount;
             if (scroll != null)
             {
                 // A normalized position of 1 is the top, so the list always reopens scrolled to
@@ -34,7 +34,7 @@ namespace LucillesJourney.Gamification.UI
             GameObject selected = EventSystem.current.currentSelectedGameObject;
             // For the first four frames after enabling, the selection is only recorded. The
             // initial selection then can't pull the list away from the top reset.
-            if (Time.frameCount - this.enabledFrame < 4)
+            if (Time.frameCount - enabledFrame < 4)
             {
                 lastSelected = selected;
                 return;
@@ -54,13 +54,9 @@ namespace LucillesJourney.Gamification.UI
             Canvas.ForceUpdateCanvases();
             Vector3[] rowCorners = new Vector3[4];
             row.GetWorldCorners(rowCorners);
-            Vector3[] local = new Vector3[]
-            {
-                content.InverseTransformPoint(rowCorners[0]), // bottom-left, content space
-                content.InverseTransformPoint(rowCorners[1])  // top-left, content space
-            };
-            float rowTop = local[1].y;
-            float rowBottom = local[0].y;
+            // Corner 1 is top-left and corner 0 bottom-left, read in content space.
+            float rowTop = content.InverseTransformPoint(rowCorners[1]).y;
+            float rowBottom = content.InverseTransformPoint(rowCorners[0]).y;
             float contentHeight = content.rect.height;
             float viewportHeight = viewport.rect.height;
             // Content that fits has nothing to scroll. It also leaves the divisor below at zero or

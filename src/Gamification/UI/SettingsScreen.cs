@@ -17,9 +17,9 @@ namespace LucillesJourney.Gamification.UI
     {
         private const int S = 3;
 
-        private Slider volume, musicSlider, sfxSlider, textScale;
+        private Slider masterSlider, musicSlider, sfxSlider, textScaleSlider;
         private Toggle reduced;
-        private TMP_Text volumeValue, musicValue, sfxValue, textValue, preview;
+        private TMP_Text masterValue, musicValue, sfxValue, textValue, preview;
         private Button back;
         /// <summary>
         /// True only while Refresh writes slider and toggle values, so the handlers skip those
@@ -37,7 +37,7 @@ namespace LucillesJourney.Gamification.UI
         private float lastPreview;
         private SliderDragState textDrag;
 
-        protected override Selectable DefaultSelection => volume;
+        protected override Selectable DefaultSelection => masterSlider;
 
         protected override void Build(RectTransform root)
         {
@@ -48,7 +48,7 @@ namespace LucillesJourney.Gamification.UI
             UIFactory.VBox(content.gameObject, 6 * S, 2 * S, align: TextAnchor.UpperLeft, expandWidth: true, expandHeight: false);
             UIFactory.FitHeight(content.gameObject);
 
-            volume = SliderRow(content, "icon_sound", "Master volume", 0f, 1f, v =>
+            masterSlider = SliderRow(content, "icon_sound", "Master volume", 0f, 1f, v =>
             {
                 // Skips the change event raised when Refresh sets the value.
                 if (syncing) return;
@@ -56,7 +56,7 @@ namespace LucillesJourney.Gamification.UI
                 UpdateLabels();
                 // Master and effects changes play a throttled click; music changes play none.
                 PreviewClick();
-            }, out volumeValue);
+            }, out masterValue);
 
             musicSlider = SliderRow(content, "icon_sound", "Music volume", 0f, 1f, v =>
             {
@@ -73,7 +73,7 @@ namespace LucillesJourney.Gamification.UI
                 PreviewClick();
             }, out sfxValue);
 
-            textScale = SliderRow(content, "icon_text", "Text size", 0.8f, 1.4f, v =>
+            textScaleSlider = SliderRow(content, "icon_text", "Text size", 0.8f, 1.4f, v =>
             {
                 if (syncing) return;
                 pendingTextScale = v;
@@ -83,7 +83,7 @@ namespace LucillesJourney.Gamification.UI
                 UpdateLabels();
             }, out textValue);
             // textDrag is null until this line, so UpdateLabels and Refresh check it before use.
-            textDrag = textScale.gameObject.AddComponent<SliderDragState>();
+            textDrag = textScaleSlider.gameObject.AddComponent<SliderDragState>();
             textDrag.Released = CommitTextScale;
 
             var motion = UIFactory.Rect(content, "MotionRow");
@@ -102,11 +102,11 @@ namespace LucillesJourney.Gamification.UI
                 width: -1, flexWidth: 1);
 
             // A small plate with a line of sample text.
-            var sample = UIFactory.Panel(content, "Sample", "ui_slot_open", null, false);
+            var sample = UIFactory.Panel(content, "Sample", PixelTheme.SlotOpen, null, false);
             UIFactory.VBox(sample.gameObject, 0, 5 * S, align: TextAnchor.MiddleLeft, expandWidth: true, expandHeight: false);
             preview = UIFactory.Text(sample.transform, "Preview", "Ordinary things are what a home is made from.", TextStyle.Body, PixelTheme.DeepBrown, TextAlignmentOptions.TopLeft);
 
-            back = UIFactory.MakeButton(frame, "Back", "Back", () => Ui.Back(), ButtonKind.Primary, "icon_arrow_left", 90 * S, 22 * S);
+            back = UIFactory.MakeButton(frame, "Back", "Back", () => Ui.Back(), ButtonKind.Primary, IconKeys.ArrowLeft, 90 * S, 22 * S);
         }
 
         private void CommitTextScale() => SettingsManager.SetTextScale(pendingTextScale);
@@ -124,7 +124,7 @@ namespace LucillesJourney.Gamification.UI
         private void UpdateLabels()
         {
             // Volumes run 0 to 1 and show as whole percent: 0.456 shows "46%".
-            volumeValue.text = Mathf.RoundToInt(SettingsManager.MasterVolume * 100) + "%";
+            masterValue.text = Mathf.RoundToInt(SettingsManager.MasterVolume * 100) + "%";
             musicValue.text = Mathf.RoundToInt(SettingsManager.MusicVolume * 100) + "%";
             sfxValue.text = Mathf.RoundToInt(SettingsManager.SfxVolume * 100) + "%";
             // While dragging, the pending scale is shown rather than the applied one; 0.8 shows
@@ -165,10 +165,10 @@ namespace LucillesJourney.Gamification.UI
             if (textDrag != null && textDrag.IsDragging) return;
 
             syncing = true;
-            volume.value = SettingsManager.MasterVolume;
+            masterSlider.value = SettingsManager.MasterVolume;
             musicSlider.value = SettingsManager.MusicVolume;
             sfxSlider.value = SettingsManager.SfxVolume;
-            textScale.value = SettingsManager.TextScale;
+            textScaleSlider.value = SettingsManager.TextScale;
             pendingTextScale = SettingsManager.TextScale;
             reduced.isOn = SettingsManager.ReducedMotion;
             // Cleared before UpdateLabels; user changes from here on reach SettingsManager again.

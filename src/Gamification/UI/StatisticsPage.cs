@@ -11,7 +11,6 @@ namespace LucillesJourney.Gamification.UI
     /// </summary>
     public class StatisticsPage : HubPage
     {
-        private const int S = 3;
         private RectTransform host;
 
         public override HubTab Tab { get { return HubTab.Statistics; } }
@@ -20,8 +19,7 @@ namespace LucillesJourney.Gamification.UI
         protected override void Build(RectTransform root)
         {
             UIFactory.VBox(root.gameObject, 9f, 0, TextAnchor.UpperLeft, true, false);
-            RectTransform viewport = UIFactory.ScrollView(root, "Rows", out ScrollRect scroll);
-            host = viewport;
+            host = UIFactory.ScrollView(root, "Rows", out _);
             UIFactory.VBox(host.gameObject, 9f, 6, TextAnchor.UpperLeft, true, false);
             UIFactory.FitHeight(host.gameObject);
         }
@@ -35,7 +33,7 @@ namespace LucillesJourney.Gamification.UI
             // refresh would append a duplicate set.
             UIFactory.ClearChildren(host);
 
-            Row("Chapters completed", string.Format("{0} of {1}", JourneyStats.ChaptersCompleted, JourneyStats.ChaptersTotal), (float)JourneyStats.ChaptersCompleted / (float)JourneyStats.ChaptersTotal, PixelTheme.Orange);
+            Row("Chapters completed", string.Format("{0} of {1}", JourneyStats.ChaptersCompleted, JourneyStats.ChaptersTotal), (float)JourneyStats.ChaptersCompleted / JourneyStats.ChaptersTotal, PixelTheme.Orange);
             Row("Main objectives", string.Format("{0} of {1}", JourneyStats.MainDone, JourneyStats.MainTotal), JourneyStats.StoryProgress, PixelTheme.Orange);
             Row("Optional objectives", string.Format("{0} of {1}", JourneyStats.OptionalDone, JourneyStats.OptionalTotal), JourneyStats.ExplorationProgress, PixelTheme.Blue);
             Row("Memories discovered", string.Format("{0} of {1}", JourneyStats.MemoriesDone, JourneyStats.MemoriesTotal), Ratio(JourneyStats.MemoriesDone, JourneyStats.MemoriesTotal), PixelTheme.Gold);

@@ -1,4 +1,3 @@
-using LucillesJourney.UI;
 using TMPro;
 using UnityEngine;
 

@@ -1,9 +1,3 @@
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using LucillesJourney.Interaction;
-using LucillesJourney.UI;
-
 namespace LucillesJourney.Gamification.UI
 {
     /// <summary>

@@ -50,16 +50,13 @@ namespace LucillesJourney.Gamification.UI
 
         /// <summary>
         /// Any existing GridLayoutGroup is returned, including a ResponsiveGrid, so the responsive
-        /// flag only matters when the object has no grid yet. T is never used beyond its
-        /// constraint; the extra bool is what picks this overload.
+        /// flag only matters when the object has no grid yet.
         /// </summary>
-        private static GridLayoutGroup GetOrAdd<T>(GameObject go, bool responsive) where T : GridLayoutGroup
+        private static GridLayoutGroup GetOrAddGrid(GameObject go, bool responsive)
         {
             var existing = go.GetComponent<GridLayoutGroup>();
             if (existing != null) return existing;
-            // The cast gives both branches the same type. ResponsiveGrid derives from
-            // GridLayoutGroup.
-            return responsive ? (GridLayoutGroup)go.AddComponent<ResponsiveGrid>()
+            return responsive ? go.AddComponent<ResponsiveGrid>()
                               : go.AddComponent<GridLayoutGroup>();
         }
 
@@ -136,7 +133,7 @@ namespace LucillesJourney.Gamification.UI
 
         public static GridLayoutGroup Grid(GameObject go, Vector2 cell, Vector2 spacing, int columns, bool responsive = false)
         {
-            var g = GetOrAdd<GridLayoutGroup>(go, responsive);
+            var g = GetOrAddGrid(go, responsive);
             g.cellSize = cell;
             g.spacing = spacing;
             // A ResponsiveGrid replaces this column count with its own at layout time.
@@ -302,13 +299,11 @@ namespace LucillesJourney.Gamification.UI
 
             // icon + label row
             var row = HBox(rt.gameObject, spacing: 6, padding: S * 3, align: TextAnchor.MiddleCenter, expandHeight: false);
-            row.childControlWidth = true; row.childControlHeight = true;
 
             if (!string.IsNullOrEmpty(iconName))
             {
                 // The icon is added before the label, so it sits on the left of the row.
-                var icon = Icon(rt, "Icon", iconName);
-                icon.raycastTarget = false;
+                Icon(rt, "Icon", iconName);
             }
             if (!string.IsNullOrEmpty(label))
             {
@@ -495,20 +490,20 @@ namespace LucillesJourney.Gamification.UI
             var handleImg = handleRT.gameObject.AddComponent<Image>();
             ApplyFrame(handleImg, "ui_button_hover", Color.white);
 
-            var bar2 = bar.gameObject.AddComponent<Scrollbar>();
-            bar2.handleRect = handleRT;
-            bar2.targetGraphic = handleImg;
-            bar2.direction = Scrollbar.Direction.BottomToTop;
+            var scrollbar = bar.gameObject.AddComponent<Scrollbar>();
+            scrollbar.handleRect = handleRT;
+            scrollbar.targetGraphic = handleImg;
+            scrollbar.direction = Scrollbar.Direction.BottomToTop;
             // With no navigation, D-pad and arrow-key moves go between list items and never land
             // on the scrollbar.
-            bar2.navigation = new Navigation { mode = Navigation.Mode.None };
+            scrollbar.navigation = new Navigation { mode = Navigation.Mode.None };
 
             scroll.viewport = viewport;
             scroll.content = content;
             scroll.horizontal = false; scroll.vertical = true;
             scroll.movementType = ScrollRect.MovementType.Clamped;
             scroll.scrollSensitivity = 40;
-            scroll.verticalScrollbar = bar2;
+            scroll.verticalScrollbar = scrollbar;
             scroll.verticalScrollbarVisibility = ScrollRect.ScrollbarVisibility.AutoHideAndExpandViewport;
             scroll.verticalScrollbarSpacing = 6;
 
@@ -522,7 +517,7 @@ namespace LucillesJourney.Gamification.UI
 
         /// <summary>A tappable card: 9-sliced frame with a Button. Returns the button.</summary>
         public static Button MakeCardButton(Transform parent, string name, Action onClick,
-                                            string spriteName = "ui_slot_open")
+                                            string spriteName = PixelTheme.SlotOpen)
         {
             var img = Panel(parent, name, spriteName, raycast: true);
             var btn = img.gameObject.AddComponent<Button>();

@@ -117,7 +117,7 @@ namespace LucillesJourney.Gamification.UI
                 float value = Mathf.Sin(2f * Mathf.PI * frequencies[note] * t);
                 // The square variant is scaled to 0.6, since at equal amplitude it sounds louder
                 // than the sine.
-                if (square) value = Mathf.Sign(Mathf.Sin(2f * Mathf.PI * frequencies[note] * t)) * 0.6f;
+                if (square) value = Mathf.Sign(value) * 0.6f;
                 // A 5 ms linear ramp avoids a click at each segment start.
                 float attack = Mathf.Clamp01(t / 0.005f);
                 // Falls from 1 to e^-6, about 0.0025, across each segment.
