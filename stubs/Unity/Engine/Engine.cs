@@ -279,7 +279,7 @@ namespace UnityEngine.StandIn
         {
             if (!obj) return;
             if (obj is GameObject go) DestroyGameObject(go);
-            else if (obj is Transform) DestroyGameObject(((Transform)obj).gameObject);
+            else if (obj is Transform t) DestroyGameObject(t.gameObject);
             else if (obj is Component c)
             {
                 DestroyComponent(c);
@@ -330,7 +330,7 @@ namespace UnityEngine.StandIn
             clone.name = source.name + "(Clone)";
             if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
             foreach (var pair in map.ToList())
-                if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
+                if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, map);
             foreach (var pair in map.ToList())
                 if (pair.Key is Transform ft) CopyTransform(ft, (Transform)pair.Value);
             // Lifecycle runs once the whole copy stands, as after Unity's Instantiate.
@@ -386,7 +386,6 @@ namespace UnityEngine.StandIn
         /// </summary>
         private static void CopyFields(Object from, Object to, Dictionary<Object, Object> map)
         {
-            bool engineType = from.GetType().Assembly == typeof(Engine).Assembly;
             for (Type t = from.GetType(); t != null && t != typeof(Component) && t != typeof(Object) && t != typeof(Behaviour); t = t.BaseType)
             {
                 bool engineLevel = t.Assembly == typeof(Engine).Assembly;

@@ -179,8 +179,7 @@ namespace UnityEngine.InputSystem
                     }
                     return most >= ButtonControl.PressPoint ? 1f : 0f;
                 }
-                var v = new Vector2(Part("Right") - Part("Left"), Part("Up") - Part("Down"));
-                return v.normalized;
+                return new Vector2(Part("Right") - Part("Left"), Part("Up") - Part("Down")).normalized;
             }
         }
 
