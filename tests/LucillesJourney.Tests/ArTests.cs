@@ -12,7 +12,7 @@ using Xunit;
 
 namespace LucillesJourney.Tests
 {
-    /// <summary>Phone AR (issue 9) on the stand-in's AR device: STANDIN_AR set by code, platform Android.</summary>
+    /// <summary>Phone AR on the stand-in's AR device: STANDIN_AR set by code, platform Android.</summary>
     public class ArTests : IDisposable
     {
         public void Dispose() => Devices.ArMode = "unsupported";

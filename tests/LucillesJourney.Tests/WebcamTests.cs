@@ -12,7 +12,7 @@ using Xunit;
 
 namespace LucillesJourney.Tests
 {
-    /// <summary>Camera AR (issue 10) on the stand-in's webcams: frames written here, STANDIN_WEBCAMS set by code.</summary>
+    /// <summary>Camera AR on the stand-in's webcams: frames written here, STANDIN_WEBCAMS set by code.</summary>
     public class WebcamTests : IDisposable
     {
         private static readonly string Root = Path.Combine(Path.GetTempPath(), "lj-tests", "cams-" + Guid.NewGuid().ToString("N"));
