@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using LucillesJourney.Core;
@@ -41,7 +40,7 @@ namespace LucillesJourney.Tests
         [Theory]
         [InlineData("hold d 1")]
         [InlineData("hold <Gamepad>/leftStick/x 1")]
-        public void KeysArrowsAndStickWalkAndTurnThePlayer(string walk)
+        public void KeysAndStickWalkAndTurnThePlayer(string walk)
         {
             using var game = InChapter();
             game.Do(walk);

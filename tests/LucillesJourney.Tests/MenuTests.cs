@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using LucillesJourney.Core;
 using LucillesJourney.Gamification.UI;
-using LucillesJourney.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -25,7 +24,7 @@ namespace LucillesJourney.Tests
             return game.Do("wait 2");
         }
 
-        private static string Screen => JourneyUI.Instance.CurrentScreen?.GetType().Name;
+        private static string OpenScreen => JourneyUI.Instance.CurrentScreen?.GetType().Name;
 
         /// <summary>The menu's own buttons, in column order, leaving out the AR entries.</summary>
         private static string[] Column() => GameObject.Find("ButtonColumn").transform.Cast<Transform>()
@@ -69,7 +68,7 @@ namespace LucillesJourney.Tests
             game.Do("click New Journey");
             Assert.Contains("Start a new journey?", game.Screen());
             game.Do("click Cancel");
-            Assert.Null(Screen);
+            Assert.Null(OpenScreen);
             Assert.Equal(before, File.ReadAllText(path));
             Assert.Equal(2, Game.Manager.HighestUnlockedChapterIndex);
 
@@ -90,7 +89,7 @@ namespace LucillesJourney.Tests
             Assert.Equal(HubTab.Journey, hub.CurrentTab);
             Assert.Contains("2. The Market", game.Screen());
             game.Do("click Back");
-            Assert.Null(Screen);
+            Assert.Null(OpenScreen);
             Assert.Contains("[Continue]", game.Screen());
         }
 
@@ -102,16 +101,16 @@ namespace LucillesJourney.Tests
             {
                 data = game.DataPath;
                 game.Do("wait 2", "click Settings");
-                Assert.Equal("SettingsScreen", Screen);
+                Assert.Equal("SettingsScreen", OpenScreen);
                 game.Do("slide Master volume 0.5", "slide Music volume 0.3", "slide Effects volume 0.25");
                 AssertVolumes(0.5f, 0.3f, 0.25f);
                 Assert.Equal(0.5f, AudioListener.volume, 3);
 
                 // Held down, the text size only moves its label; letting go applies it.
-                Slider text = GameObject.Find("TextsizeRow").GetComponentInChildren<Slider>();
-                var drag = text.GetComponent<SliderDragState>();
+                Slider textSize = GameObject.Find("TextsizeRow").GetComponentInChildren<Slider>();
+                var drag = textSize.GetComponent<SliderDragState>();
                 drag.OnPointerDown(null);
-                text.value = 1.3f;
+                textSize.value = 1.3f;
                 Assert.Equal(1f, SettingsManager.TextScale);
                 Assert.Contains("1.3x", game.Screen());
                 drag.OnPointerUp(null);
@@ -123,7 +122,7 @@ namespace LucillesJourney.Tests
                 game.Do("click Reduced motion");
                 Assert.True(SettingsManager.ReducedMotion);
                 game.Do("click Back");
-                Assert.Null(Screen);
+                Assert.Null(OpenScreen);
             }
             using (var again = new Game(data))
             {
@@ -152,12 +151,12 @@ namespace LucillesJourney.Tests
         {
             using var game = new Game();
             game.Do("wait 2", "click How To Play");
-            Assert.Equal("ControlsScreen", Screen);
+            Assert.Equal("ControlsScreen", OpenScreen);
             string screen = game.Screen();
             Assert.Contains("W A S D, Arrow keys, or left stick", screen);
             Assert.Contains("Pause / go back", screen);
             game.Do(back);
-            Assert.Null(Screen);
+            Assert.Null(OpenScreen);
             Assert.False(Game.Manager.IsPaused);
         }
 
@@ -166,10 +165,10 @@ namespace LucillesJourney.Tests
         {
             using var game = new Game();
             game.Do("wait 2", "click Credits");
-            Assert.Equal("CreditsScreen", Screen);
+            Assert.Equal("CreditsScreen", OpenScreen);
             Assert.Contains("Game Designer, Programmer and AR Developer", game.Screen());
             game.Do("click Back");
-            Assert.Null(Screen);
+            Assert.Null(OpenScreen);
         }
 
         [Fact]
@@ -199,7 +198,7 @@ namespace LucillesJourney.Tests
             Assert.DoesNotContain("selected: Begin Journey", game.Screen());
             for (int i = 0; i < 8 && !game.Screen().Contains("selected: Credits"); i++) game.Do("key down");
             game.Do("key up", "key enter");
-            Assert.Equal("ControlsScreen", Screen);
+            Assert.Equal("ControlsScreen", OpenScreen);
             // Closing the screen gives the menu its selection back, so the keys go on working.
             game.Do("key escape", "key down");
             Assert.Contains("selected: Credits", game.Screen());
@@ -210,8 +209,8 @@ namespace LucillesJourney.Tests
         {
             // Booted without the Player's entrance wait, to see the entrance from its first frame.
             using var game = new Game(boot: false);
-            UnityEngine.StandIn.Engine.Boot("MainMenu", typeof(GameManager).Assembly);
-            UnityEngine.StandIn.Engine.Step();
+            Engine.Boot("MainMenu", typeof(GameManager).Assembly);
+            Engine.Step();
             var text = (RectTransform)GameObject.Find("TitleBlock").transform.Find("Title");
             CanvasGroup begin = GameObject.Find("BeginButton").GetComponent<CanvasGroup>();
             Assert.Equal(0f, begin.alpha);
@@ -224,7 +223,7 @@ namespace LucillesJourney.Tests
         }
 
         [Fact]
-        public void BackdropLayersFollowThePointerAndTheCloudsDrift()
+        public void BackdropLayersShiftAwayFromThePointerAndTheCloudsDrift()
         {
             using var game = new Game();
             Transform stage = GameObject.Find("Backdrop_Menu").transform.Find("Stage");

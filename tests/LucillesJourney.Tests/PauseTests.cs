@@ -11,7 +11,7 @@ namespace LucillesJourney.Tests
 {
     public class PauseTests
     {
-        private static string Screen => JourneyUI.Instance.CurrentScreen?.GetType().Name;
+        private static string OpenScreen => JourneyUI.Instance.CurrentScreen?.GetType().Name;
 
         private static Game InChapter() => new Game().Do("wait 2", "click Begin Journey", "wait 1");
 
@@ -28,7 +28,7 @@ namespace LucillesJourney.Tests
             using var game = InChapter();
             game.Do("hold w 1");
             game.Do(open);
-            Assert.Equal("PauseScreen", Screen);
+            Assert.Equal("PauseScreen", OpenScreen);
             Assert.Contains("Chapter 1: Ordinary Life", game.Screen());
             Assert.True(Game.Manager.IsPaused);
             Assert.Equal(0f, Time.timeScale);
@@ -41,7 +41,7 @@ namespace LucillesJourney.Tests
             Assert.False(NarrativePanelUI.Instance.IsShowing);
 
             game.Do(close);
-            Assert.Null(Screen);
+            Assert.Null(OpenScreen);
             Assert.False(Game.Manager.IsPaused);
             Assert.Equal(1f, Time.timeScale);
             game.Do("wait 1", "key e");
@@ -57,7 +57,7 @@ namespace LucillesJourney.Tests
             var hub = Assert.IsType<HubScreen>(JourneyUI.Instance.CurrentScreen);
             Assert.Equal(HubTab.Achievements, hub.CurrentTab);
             game.Do("click Back");
-            Assert.Equal("PauseScreen", Screen);
+            Assert.Equal("PauseScreen", OpenScreen);
             Assert.True(Game.Manager.IsPaused);
         }
 
@@ -68,9 +68,9 @@ namespace LucillesJourney.Tests
         {
             using var game = InChapter();
             game.Do("key escape", "click " + button);
-            Assert.Equal(screen, Screen);
+            Assert.Equal(screen, OpenScreen);
             game.Do(back);
-            Assert.Equal("PauseScreen", Screen);
+            Assert.Equal("PauseScreen", OpenScreen);
             Assert.Contains("selected: Resume", game.Screen());
         }
 
@@ -79,14 +79,14 @@ namespace LucillesJourney.Tests
         {
             using var game = InChapter();
             game.Do("key escape", "click Play in AR (Camera)", "wait 0.5");
-            Assert.Null(Screen);
+            Assert.Null(OpenScreen);
             Assert.True(LucillesJourney.AR.WebcamTabletop.IsActive);
             // The board still floats, so the camera mode holds the pause the screen opens over.
             game.Do("key escape");
             Assert.Contains("[Leave AR (Camera)]", game.Screen());
             game.Do("click Leave AR (Camera)");
             Assert.False(LucillesJourney.AR.WebcamTabletop.IsActive || LucillesJourney.AR.ARMode.WebcamRequested);
-            Assert.Equal("PauseScreen", Screen);
+            Assert.Equal("PauseScreen", OpenScreen);
             Assert.Contains("[Play in AR (Camera)]", game.Screen());
             Assert.True(Game.Manager.IsPaused);
         }
@@ -98,12 +98,12 @@ namespace LucillesJourney.Tests
             game.Do("key escape", "click Main Menu");
             Assert.Contains("Return to the main menu?", game.Screen());
             game.Do("click Cancel");
-            Assert.Equal("PauseScreen", Screen);
+            Assert.Equal("PauseScreen", OpenScreen);
             Assert.Equal("Chapter1_OrdinaryLife", SceneManager.GetActiveScene().name);
 
             game.Do("click Main Menu", "click Main Menu", "wait 0.5");
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-            Assert.Null(Screen);
+            Assert.Null(OpenScreen);
             Assert.False(Game.Manager.IsPaused);
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(ChapterId.None, Game.Manager.CurrentChapterId);
@@ -144,7 +144,7 @@ namespace LucillesJourney.Tests
             Assert.True(hud.alpha < 0.5f, "without reduced motion the HUD fades back in");
 
             game.Do("key escape", "wait 0.5", "click Settings", "click Reduced motion", "key escape", "key escape", "wait 0.0167");
-            Assert.Null(Screen);
+            Assert.Null(OpenScreen);
             Assert.Equal(1f, hud.alpha);
         }
     }
