@@ -559,8 +559,8 @@ namespace LucillesJourney.UI
             {
                 float period = 16f, travel = 11f;
                 // The bird first shows at 4 s, crosses for 11 s, hides for 5 s, and repeats every
-                // 16 s. At elapsed = 25, into = 21 % 16 = 5, so p = 5/11. The elapsed >= birdStart test covers
-                // the negative remainder before the first flight.
+                // 16 s. At elapsed = 25, into = 21 % 16 = 5, so p = 5/11. The elapsed >= birdStart
+                // test covers the negative remainder before the first flight.
                 float into = (elapsed - birdStart) % period;
                 bool flying = !Reduced && elapsed >= birdStart && into >= 0f && into <= travel;
                 bird.enabled = flying;
